@@ -4158,8 +4158,12 @@ namespace DBInterface
             }
         }
 
+        /// <summary>
+        /// Formats the message with its arguments and writes the line to System.Diagnostics.Trace.
+        /// </summary>
         public static void WriteToLog(string message, params object[] args)
         {
+            System.Diagnostics.Trace.WriteLine(string.Format(message, args));
         }
 
         /// <summary>

@@ -1,0 +1,274 @@
+-- The database DbInterface talks to, in MariaDB 10.11's dialect: its tables and the stored
+-- procedures its calls name. Loaded by stubs/start.sh with the mariadb client into an empty database.
+-- Each procedure declares the parameters the code sends (names without '@'); an output parameter is
+-- an OUT parameter of the same name, and a procedure whose caller reads its RETURN value declares a
+-- last OUT RETURN_VALUE INT.
+
+-- ---------------------------------------------------------------------------------------------
+-- Accounts: one row per patient account, shared by every procedure that looks an account up.
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE tbl_Accounts (
+    DebtorNumber BIGINT NOT NULL PRIMARY KEY,
+    RefGUID VARCHAR(64) NOT NULL,
+    ClientCode VARCHAR(20) NOT NULL,
+    SourceSystem INT NOT NULL,
+    RPNameFirst VARCHAR(100),
+    RPNameMiddle VARCHAR(100),
+    RPNameLast VARCHAR(100),
+    EmailID VARCHAR(200),
+    MobileNum VARCHAR(20),
+    HomePhone VARCHAR(20),
+    WorkPhone VARCHAR(20),
+    Address1 VARCHAR(200),
+    Address2 VARCHAR(200),
+    City VARCHAR(100),
+    State VARCHAR(10),
+    ZIP VARCHAR(10),
+    StatusCode VARCHAR(20),
+    CurrentBalance DECIMAL(18,2) NOT NULL DEFAULT 0,
+    KEY (RefGUID)
+);
+
+-- A client (hospital) and its sender settings for email and text messages.
+CREATE TABLE tbl_Clients (
+    ClientCode VARCHAR(20) NOT NULL,
+    SourceSystem INT NOT NULL,
+    ClientName VARCHAR(200),
+    FromEmailID VARCHAR(200),
+    FromName VARCHAR(200),
+    SMSOriginator VARCHAR(20),
+    SMSAccountSid VARCHAR(100),
+    PRIMARY KEY (ClientCode, SourceSystem)
+);
+
+-- ---------------------------------------------------------------------------------------------
+-- Send OTP
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE tbl_OTP (
+    Pin BIGINT AUTO_INCREMENT PRIMARY KEY,
+    MobileNo VARCHAR(20),
+    EmailID VARCHAR(200),
+    OTP VARCHAR(20),
+    SSN VARCHAR(20),
+    CubrefNum VARCHAR(50),
+    RefGUID VARCHAR(64),
+    TrackingID VARCHAR(100),
+    AttemptTimes INT,
+    AttemptStatus VARCHAR(50),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PreSendEmailQueue (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    cubs_ref_no VARCHAR(64),
+    caseno VARCHAR(50),
+    from_emailid VARCHAR(200),
+    from_name VARCHAR(200),
+    to_emailid VARCHAR(200),
+    RPFullName VARCHAR(300),
+    Body_Format TEXT,
+    From_CsaID VARCHAR(50),
+    FileAttachmentFlag VARCHAR(1),
+    agent_dept VARCHAR(50),
+    template_name VARCHAR(100),
+    email_source VARCHAR(50),
+    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PreSendSMSQueue (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    cubs_ref_no VARCHAR(64),
+    SMS_TemplateID VARCHAR(50),
+    Originator VARCHAR(20),
+    To_MobileNo VARCHAR(30),
+    Body_Format TEXT,
+    SMS_source VARCHAR(50),
+    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+DELIMITER //
+
+CREATE PROCEDURE SP_MA_InertOTP_RCMSPP(IN MobileNo VARCHAR(20), IN EmailID VARCHAR(200), IN OTP VARCHAR(20),
+    IN SSN VARCHAR(20), IN CubrefNum VARCHAR(50), IN RefGUID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN AttemptTimes INT, IN AttemptStatus VARCHAR(50), OUT Pin BIGINT)
+BEGIN
+    INSERT INTO tbl_OTP (MobileNo, EmailID, OTP, SSN, CubrefNum, RefGUID, TrackingID, AttemptTimes, AttemptStatus)
+    VALUES (MobileNo, EmailID, OTP, SSN, CubrefNum, RefGUID, TrackingID, AttemptTimes, AttemptStatus);
+    SET Pin = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE SP_Insert_AutoSendEmailQueue_ForPayAcknoledgement_SSPEmailOtp(IN cubs_ref_no VARCHAR(64),
+    IN caseno VARCHAR(50), IN from_emailid VARCHAR(200), IN from_name VARCHAR(200), IN Body_Format TEXT,
+    IN From_CsaID VARCHAR(50), IN FileAttachmentFlag VARCHAR(1), IN agent_dept VARCHAR(50),
+    IN template_name VARCHAR(100), IN email_source VARCHAR(50), IN to_emailid VARCHAR(200),
+    IN RPFullName VARCHAR(300), OUT Sno BIGINT)
+BEGIN
+    INSERT INTO tbl_PreSendEmailQueue (cubs_ref_no, caseno, from_emailid, from_name, to_emailid, RPFullName,
+        Body_Format, From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source)
+    VALUES (cubs_ref_no, caseno, from_emailid, from_name, to_emailid, RPFullName,
+        Body_Format, From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source);
+    SET Sno = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE SP_GETPreSendEmailQueueForOTP(IN Sno BIGINT)
+BEGIN
+    SELECT q.* FROM tbl_PreSendEmailQueue q WHERE q.Sno = Sno;
+END //
+
+CREATE PROCEDURE SP_Insert_PreSendSMSQueue(IN cubs_ref_no VARCHAR(64), IN SMS_TemplateID VARCHAR(50),
+    IN Originator VARCHAR(20), IN To_MobileNo VARCHAR(30), IN Body_Format TEXT, IN SMS_source VARCHAR(50),
+    OUT sno BIGINT)
+BEGIN
+    INSERT INTO tbl_PreSendSMSQueue (cubs_ref_no, SMS_TemplateID, Originator, To_MobileNo, Body_Format, SMS_source)
+    VALUES (cubs_ref_no, SMS_TemplateID, Originator, To_MobileNo, Body_Format, SMS_source);
+    SET sno = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE SP_GETPreSendSMSQueueForOTP(IN Sno BIGINT)
+BEGIN
+    SELECT q.* FROM tbl_PreSendSMSQueue q WHERE q.Sno = Sno;
+END //
+
+CREATE PROCEDURE sp_Get_Hospital_to_ClientEmail_Details(IN SourceSystem INT, IN ClientCode VARCHAR(20))
+BEGIN
+    SELECT c.ClientCode, c.SourceSystem, c.ClientName, c.FromEmailID, c.FromName
+    FROM tbl_Clients c WHERE c.ClientCode = ClientCode AND c.SourceSystem = SourceSystem;
+END //
+
+CREATE PROCEDURE sp_Get_Hospital_to_ClientSMS_Details(IN SourceSystem INT, IN ClientCode VARCHAR(20))
+BEGIN
+    SELECT c.ClientCode, c.SourceSystem, c.ClientName, c.SMSOriginator, c.SMSAccountSid
+    FROM tbl_Clients c WHERE c.ClientCode = ClientCode AND c.SourceSystem = SourceSystem;
+END //
+
+CREATE PROCEDURE GET_CALLING_CUBS_API_Information(IN CUBSNO VARCHAR(50), IN SourceSystem VARCHAR(10), IN RefGuid VARCHAR(64))
+BEGIN
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, a.SourceSystem, c.ClientName,
+        a.RPNameFirst, a.RPNameLast, a.EmailID, a.MobileNum, a.CurrentBalance
+    FROM tbl_Accounts a
+    LEFT JOIN tbl_Clients c ON c.ClientCode = a.ClientCode AND c.SourceSystem = a.SourceSystem
+    WHERE a.DebtorNumber = CUBSNO AND a.SourceSystem = SourceSystem AND a.RefGUID = RefGuid;
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Payment-call history
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE TwilioPaymentHistory (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    IsResponse TINYINT(1) NOT NULL,
+    TransactionID VARCHAR(100) NOT NULL,
+    LastRequestOn DATETIME,
+    ChargeID VARCHAR(100),
+    ErrorCode VARCHAR(50),
+    ErrorMessage TEXT,
+    KEY (TransactionID)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE sp_Insert_TwilioPaymentHistory(IN IsResponse TINYINT(1), IN TransactionID VARCHAR(100),
+    IN LastRequestOn DATETIME, IN ChargeID VARCHAR(100), IN ErrorCode VARCHAR(50), IN ErrorMessage TEXT)
+BEGIN
+    INSERT INTO TwilioPaymentHistory (IsResponse, TransactionID, LastRequestOn, ChargeID, ErrorCode, ErrorMessage)
+    VALUES (IsResponse, TransactionID, LastRequestOn, ChargeID, ErrorCode, ErrorMessage);
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Logs
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE tbl_ErrorDetails (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    ErrorMessage TEXT,
+    ErrorTrace TEXT,
+    ErrorPage VARCHAR(200),
+    IPAddress VARCHAR(50),
+    CustomerID VARCHAR(50),
+    browserInfo VARCHAR(500),
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_Website_Tracking_Log (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    TrackingID VARCHAR(100),
+    UserGuid VARCHAR(64),
+    LandingPage VARCHAR(200),
+    IpAddress VARCHAR(50),
+    ActionTaken VARCHAR(200),
+    Remark TEXT,
+    LinkClicked VARCHAR(500),
+    CustomerOfferID VARCHAR(20),
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_ApiRequestLog (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    RequestXml LONGTEXT,
+    ResponseXml LONGTEXT,
+    Exception LONGTEXT,
+    CubsReferenceNumber VARCHAR(100),
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_CUBS_API_Response_Log (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    Reference_No VARCHAR(50) NOT NULL,
+    Request LONGTEXT,
+    Response LONGTEXT,
+    Action_Method VARCHAR(100),
+    Response_Message TEXT,
+    Response_Queue_ID INT,
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_CUBS_API_Error_Log (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    Reference_No VARCHAR(50) NOT NULL,
+    Request LONGTEXT,
+    Action_Method VARCHAR(100),
+    Exception LONGTEXT,
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+DELIMITER //
+
+CREATE PROCEDURE CO_InsertErrorDetails(IN ErrorMessage TEXT, IN ErrorTrace TEXT, IN ErrorPage VARCHAR(200),
+    IN IPAddress VARCHAR(50), IN CustomerID VARCHAR(50), IN browserInfo VARCHAR(500))
+BEGIN
+    INSERT INTO tbl_ErrorDetails (ErrorMessage, ErrorTrace, ErrorPage, IPAddress, CustomerID, browserInfo)
+    VALUES (ErrorMessage, ErrorTrace, ErrorPage, IPAddress, CustomerID, browserInfo);
+END //
+
+CREATE PROCEDURE CO_Website_Tracking_Log(IN TrackingID VARCHAR(100), IN UserGuid VARCHAR(64),
+    IN LandingPage VARCHAR(200), IN IpAddress VARCHAR(50), IN ActionTaken VARCHAR(200), IN Remark TEXT,
+    IN LinkClicked VARCHAR(500), IN CustomerOfferID VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_Website_Tracking_Log (TrackingID, UserGuid, LandingPage, IpAddress, ActionTaken, Remark, LinkClicked, CustomerOfferID)
+    VALUES (TrackingID, UserGuid, LandingPage, IpAddress, ActionTaken, Remark, LinkClicked, CustomerOfferID);
+END //
+
+CREATE PROCEDURE uspLogApiRequest(IN RequestXml LONGTEXT, IN ResponseXml LONGTEXT, IN exception LONGTEXT,
+    IN cubsrefencenumber VARCHAR(100))
+BEGIN
+    INSERT INTO tbl_ApiRequestLog (RequestXml, ResponseXml, Exception, CubsReferenceNumber)
+    VALUES (RequestXml, ResponseXml, exception, cubsrefencenumber);
+END //
+
+CREATE PROCEDURE Sp_Log_CUBS_API_Response(IN Reference_No VARCHAR(50), IN Request LONGTEXT, IN Response LONGTEXT,
+    IN Action_Method VARCHAR(100), IN Response_Message TEXT, IN Response_Queue_ID INT)
+BEGIN
+    INSERT INTO tbl_CUBS_API_Response_Log (Reference_No, Request, Response, Action_Method, Response_Message, Response_Queue_ID)
+    VALUES (Reference_No, Request, Response, Action_Method, Response_Message, Response_Queue_ID);
+END //
+
+CREATE PROCEDURE Sp_CUBS_API_Error_Log(IN Reference_No VARCHAR(50), IN Request LONGTEXT, IN Action_Method VARCHAR(100),
+    IN Exception LONGTEXT)
+BEGIN
+    INSERT INTO tbl_CUBS_API_Error_Log (Reference_No, Request, Action_Method, Exception)
+    VALUES (Reference_No, Request, Action_Method, Exception);
+END //
+
+DELIMITER ;
