@@ -26,6 +26,8 @@ CREATE TABLE tbl_Accounts (
     ZIP VARCHAR(10),
     StatusCode VARCHAR(20),
     CurrentBalance DECIMAL(18,2) NOT NULL DEFAULT 0,
+    MobileOptedOut TINYINT(1) NOT NULL DEFAULT 0,
+    ShortenURL VARCHAR(500),
     KEY (RefGUID)
 );
 
@@ -72,7 +74,11 @@ CREATE TABLE tbl_PreSendEmailQueue (
     agent_dept VARCHAR(50),
     template_name VARCHAR(100),
     email_source VARCHAR(50),
-    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    IsSent TINYINT(1) NOT NULL DEFAULT 0,
+    TransmissionID VARCHAR(100),
+    FinalMessageBody LONGTEXT,
+    SentOn DATETIME
 );
 
 CREATE TABLE tbl_PreSendSMSQueue (
@@ -83,7 +89,11 @@ CREATE TABLE tbl_PreSendSMSQueue (
     To_MobileNo VARCHAR(30),
     Body_Format TEXT,
     SMS_source VARCHAR(50),
-    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+    QueuedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    IsSent TINYINT(1) NOT NULL DEFAULT 0,
+    FinalMessageBody LONGTEXT,
+    APIStatus VARCHAR(50),
+    SentOn DATETIME
 );
 
 DELIMITER //
@@ -269,6 +279,182 @@ CREATE PROCEDURE Sp_CUBS_API_Error_Log(IN Reference_No VARCHAR(50), IN Request L
 BEGIN
     INSERT INTO tbl_CUBS_API_Error_Log (Reference_No, Request, Action_Method, Exception)
     VALUES (Reference_No, Request, Action_Method, Exception);
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Message delivery, patient notes, short URLs and acknowledgements
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE tbl_PreSendEmail_Exception (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    MessageID INT,
+    Method VARCHAR(200),
+    Exception LONGTEXT,
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PreSendSMS_Exception (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    MessageID INT,
+    Method VARCHAR(200),
+    Exception LONGTEXT,
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_SMS_MessageResource_Log (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    CubsRefNum VARCHAR(50),
+    SMSTemplateID VARCHAR(50),
+    AccountSid VARCHAR(100),
+    ApiVersion VARCHAR(20),
+    MessageBody TEXT,
+    DateCreated VARCHAR(50),
+    DateSent VARCHAR(50),
+    DateUpdated VARCHAR(50),
+    ErrorCode VARCHAR(50),
+    ErrorMessage TEXT,
+    FromPhone VARCHAR(30),
+    MessagingServiceSid VARCHAR(100),
+    NumMedia VARCHAR(10),
+    MessageSid VARCHAR(100),
+    MessageStatus VARCHAR(50),
+    MessageToNumber VARCHAR(30),
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PatientNotes (
+    Sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    Comment TEXT,
+    StatusCode VARCHAR(20),
+    CurrentFC VARCHAR(20),
+    UpdateFC VARCHAR(20),
+    AddedBy VARCHAR(100),
+    AddedThrough VARCHAR(50) NOT NULL,
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    KEY (DebtorNumber)
+);
+
+-- The email and text templates a client uses for each function.
+CREATE TABLE tbl_CommunicationTemplates (
+    ClientCode VARCHAR(20) NOT NULL,
+    FunctionName VARCHAR(100) NOT NULL,
+    EmailTemplateID VARCHAR(50),
+    SMSTemplateID VARCHAR(50),
+    PRIMARY KEY (ClientCode, FunctionName)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE udsp_UpdateEmailAsPushedToSparkPost(IN Sno INT, IN TransmissionID VARCHAR(100), IN FinalMessageBody LONGTEXT)
+BEGIN
+    UPDATE tbl_PreSendEmailQueue q
+    SET q.IsSent = 1, q.TransmissionID = TransmissionID, q.FinalMessageBody = FinalMessageBody, q.SentOn = NOW()
+    WHERE q.Sno = Sno;
+END //
+
+CREATE PROCEDURE udsp_UpdateSMSAsPushedToMessageBird(IN Sno INT, IN FinalMessageBody LONGTEXT, IN APIStatus VARCHAR(50))
+BEGIN
+    UPDATE tbl_PreSendSMSQueue q
+    SET q.IsSent = 1, q.FinalMessageBody = FinalMessageBody, q.APIStatus = APIStatus, q.SentOn = NOW()
+    WHERE q.Sno = Sno;
+END //
+
+CREATE PROCEDURE udsp_Insert_PreSendEmail_Exception(IN Exception LONGTEXT, IN Method VARCHAR(200), IN MessageID INT)
+BEGIN
+    INSERT INTO tbl_PreSendEmail_Exception (MessageID, Method, Exception) VALUES (MessageID, Method, Exception);
+END //
+
+CREATE PROCEDURE udsp_Insert_PreSendSMS_Exception(IN Exception LONGTEXT, IN Method VARCHAR(200), IN MessageID INT)
+BEGIN
+    INSERT INTO tbl_PreSendSMS_Exception (MessageID, Method, Exception) VALUES (MessageID, Method, Exception);
+END //
+
+CREATE PROCEDURE sp_Insert_SMS_MessageResource_Log(IN CubsRefNum VARCHAR(50), IN SMSTemplateID VARCHAR(50),
+    IN AccountSid VARCHAR(100), IN ApiVersion VARCHAR(20), IN MessageBody TEXT, IN DateCreated VARCHAR(50),
+    IN DateSent VARCHAR(50), IN DateUpdated VARCHAR(50), IN ErrorCode VARCHAR(50), IN ErrorMessage TEXT,
+    IN FromPhone VARCHAR(30), IN MessagingServiceSid VARCHAR(100), IN NumMedia VARCHAR(10), IN MessageSid VARCHAR(100),
+    IN MessageStatus VARCHAR(50), IN MessageToNumber VARCHAR(30))
+BEGIN
+    INSERT INTO tbl_SMS_MessageResource_Log (CubsRefNum, SMSTemplateID, AccountSid, ApiVersion, MessageBody, DateCreated,
+        DateSent, DateUpdated, ErrorCode, ErrorMessage, FromPhone, MessagingServiceSid, NumMedia, MessageSid, MessageStatus, MessageToNumber)
+    VALUES (CubsRefNum, SMSTemplateID, AccountSid, ApiVersion, MessageBody, DateCreated,
+        DateSent, DateUpdated, ErrorCode, ErrorMessage, FromPhone, MessagingServiceSid, NumMedia, MessageSid, MessageStatus, MessageToNumber);
+END //
+
+CREATE PROCEDURE sp_Update_As_MobileOptedout(IN CubsRefNum VARCHAR(50))
+BEGIN
+    UPDATE tbl_Accounts a SET a.MobileOptedOut = 1 WHERE a.DebtorNumber = CubsRefNum;
+END //
+
+CREATE PROCEDURE sp_Insert_PatientNotes(IN CubsRefNum VARCHAR(50), IN comment TEXT, IN StatusCode VARCHAR(20),
+    IN CurrentFC VARCHAR(20), IN updateFC VARCHAR(20), IN Addedby VARCHAR(100))
+BEGIN
+    INSERT INTO tbl_PatientNotes (DebtorNumber, Comment, StatusCode, CurrentFC, UpdateFC, AddedBy, AddedThrough)
+    VALUES (CubsRefNum, comment, StatusCode, CurrentFC, updateFC, Addedby, 'PatientNotes');
+END //
+
+CREATE PROCEDURE sp_Insert_PatientNotesPmtDoing_Agent(IN CubsRefNum VARCHAR(50), IN comment TEXT, IN StatusCode VARCHAR(20),
+    IN CurrentFC VARCHAR(20), IN updateFC VARCHAR(20), IN Addedby VARCHAR(100))
+BEGIN
+    INSERT INTO tbl_PatientNotes (DebtorNumber, Comment, StatusCode, CurrentFC, UpdateFC, AddedBy, AddedThrough)
+    VALUES (CubsRefNum, comment, StatusCode, CurrentFC, updateFC, Addedby, 'PmtDoing_Agent');
+END //
+
+CREATE PROCEDURE sp_Update_ShortenURL(IN CubsRefNum VARCHAR(50), IN ShortenURL VARCHAR(500))
+BEGIN
+    UPDATE tbl_Accounts a SET a.ShortenURL = ShortenURL WHERE a.DebtorNumber = CubsRefNum;
+END //
+
+CREATE PROCEDURE sp_GetShortenURL(IN CubsRefNum VARCHAR(50), IN SourceSystem INT, IN ClientCode VARCHAR(20))
+BEGIN
+    SELECT a.ShortenURL FROM tbl_Accounts a
+    WHERE a.DebtorNumber = CubsRefNum AND a.SourceSystem = SourceSystem AND a.ClientCode = ClientCode;
+END //
+
+-- Two result sets: the account's email address, then its mobile number unless it has opted out.
+CREATE PROCEDURE sp_Get_EmailIDMobileNo(IN CubRefNo VARCHAR(50), IN refGuid VARCHAR(64))
+BEGIN
+    SELECT a.EmailID FROM tbl_Accounts a
+    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.EmailID <> '';
+    SELECT a.MobileNum FROM tbl_Accounts a
+    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.MobileNum <> '' AND a.MobileOptedOut = 0;
+END //
+
+CREATE PROCEDURE sp_get_PatientRPNameDetails(IN RefGUID VARCHAR(64))
+BEGIN
+    SELECT a.RPNameFirst, a.RPNameMiddle, a.RPNameLast FROM tbl_Accounts a WHERE a.RefGUID = RefGUID;
+END //
+
+-- Queues an acknowledgement email to the account's address; @result is the queued row's number.
+CREATE PROCEDURE SP_Insert_AutoSendEmailQueue_ForPayAcknoledgement(IN Refguid VARCHAR(64), IN caseno VARCHAR(50),
+    IN from_emailid VARCHAR(200), IN from_name VARCHAR(200), IN Body_Format TEXT, IN From_CsaID VARCHAR(50),
+    IN FileAttachmentFlag VARCHAR(1), IN agent_dept VARCHAR(50), IN template_name VARCHAR(100),
+    IN email_source VARCHAR(50), IN RPFullName VARCHAR(300), OUT result VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_PreSendEmailQueue (cubs_ref_no, caseno, from_emailid, from_name, to_emailid, RPFullName,
+        Body_Format, From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source)
+    SELECT Refguid, caseno, from_emailid, from_name, a.EmailID, RPFullName,
+        Body_Format, From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source
+    FROM tbl_Accounts a WHERE a.RefGUID = Refguid;
+    SET result = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), NULL);
+END //
+
+CREATE PROCEDURE SP_Insert_AutoSendSMSQueue(IN cubs_ref_no VARCHAR(64), IN SMS_TemplateID VARCHAR(50),
+    IN Originator VARCHAR(20), IN To_MobileNo VARCHAR(30), IN Body_Format TEXT, IN SMS_source VARCHAR(50),
+    OUT result VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_PreSendSMSQueue (cubs_ref_no, SMS_TemplateID, Originator, To_MobileNo, Body_Format, SMS_source)
+    VALUES (cubs_ref_no, SMS_TemplateID, Originator, To_MobileNo, Body_Format, SMS_source);
+    SET result = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE sp_GetCommunicationTemplateId(IN Refguid VARCHAR(64), IN FunctionName VARCHAR(100))
+BEGIN
+    SELECT t.ClientCode, t.FunctionName, t.EmailTemplateID, t.SMSTemplateID
+    FROM tbl_Accounts a JOIN tbl_CommunicationTemplates t ON t.ClientCode = a.ClientCode
+    WHERE a.RefGUID = Refguid AND t.FunctionName = FunctionName;
 END //
 
 DELIMITER ;

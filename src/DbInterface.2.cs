@@ -3741,8 +3741,8 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// Queues an acknowledgement email. The return value is always "", because sSno is never
-        /// assigned. strEmailID is accepted but not sent.
+        /// Queues an acknowledgement email and returns the procedure's @result. strEmailID is
+        /// accepted but not sent.
         /// </summary>
         public static string SendAcknowledgment(string from_emailid, string from_name, string Refguid ,string caseno, string Body_Format, string From_CsaID, string agent_dept
                                                                         , string template_name, string email_source, string strEmailID, string strRPFullName, long logsno
@@ -3769,8 +3769,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@template_name", template_name);
                     cmd.Parameters.AddWithValue("@email_source", email_source);
                     cmd.Parameters.AddWithValue("@RPFullName", strRPFullName);
-                    // Size -1 declares varchar(max). The output is registered but its value is not
-                    // read.
+                    // Size -1 declares varchar(max).
                     SqlParameter objParam = cmd.Parameters.Add("@result", SqlDbType.VarChar, -1);
                     objParam.Direction = ParameterDirection.Output;
                     using (SqlDataAdapter da = new SqlDataAdapter(cmd))
@@ -3779,6 +3778,7 @@ namespace DBInterface
                         try
                         {
                             da.Fill(ds);
+                            sSno = Convert.ToString(objParam.Value);
                         }
                         catch (Exception ex)
                         {
@@ -3792,7 +3792,7 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// Queues an acknowledgement SMS; the return value is always "".
+        /// Queues an acknowledgement SMS and returns the procedure's @result.
         /// </summary>
         public static string SendSMSAcknowledgment(string cubs_ref_no, string strSMS_TemplateID, string strOriginator, string strTo_MobileNo
                                                             , string strBody_Format, string strSMS_source, long logsno, string connstr)
@@ -3819,6 +3819,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@cubs_ref_no", cubs_ref_no);
                     cmd.Parameters.AddWithValue("@SMS_TemplateID", strSMS_TemplateID);
                     cmd.Parameters.AddWithValue("@Originator", strOriginator);                  
+                    cmd.Parameters.AddWithValue("@To_MobileNo", strTo_MobileNo);
                     cmd.Parameters.AddWithValue("@Body_Format", strBody_Format);
                     cmd.Parameters.AddWithValue("@SMS_source", strSMS_source);
 
@@ -3830,7 +3831,7 @@ namespace DBInterface
                         try
                         {
                             da.Fill(ds);
-                            
+                            sSno = Convert.ToString(objParam.Value);
                         }
                         catch (Exception ex)
                         {
