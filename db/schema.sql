@@ -28,6 +28,7 @@ CREATE TABLE tbl_Accounts (
     CurrentBalance DECIMAL(18,2) NOT NULL DEFAULT 0,
     MobileOptedOut TINYINT(1) NOT NULL DEFAULT 0,
     ShortenURL VARCHAR(500),
+    PacketNumber VARCHAR(20),
     KEY (RefGUID)
 );
 
@@ -40,6 +41,8 @@ CREATE TABLE tbl_Clients (
     FromName VARCHAR(200),
     SMSOriginator VARCHAR(20),
     SMSAccountSid VARCHAR(100),
+    CallCenterPhone VARCHAR(20),
+    CallCenterEmail VARCHAR(200),
     PRIMARY KEY (ClientCode, SourceSystem)
 );
 
@@ -455,6 +458,415 @@ BEGIN
     SELECT t.ClientCode, t.FunctionName, t.EmailTemplateID, t.SMSTemplateID
     FROM tbl_Accounts a JOIN tbl_CommunicationTemplates t ON t.ClientCode = a.ClientCode
     WHERE a.RefGUID = Refguid AND t.FunctionName = FunctionName;
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Disputes, service requests, callbacks and contact details
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE tbl_HC_Bankruptcy (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    TrackingID VARCHAR(100),
+    Dateoffile DATETIME,
+    CaseNumber VARCHAR(100),
+    Type VARCHAR(50),
+    AttorneyName VARCHAR(200),
+    AttorneyMobNo VARCHAR(20),
+    CopyOfNotice LONGBLOB,
+    FileName VARCHAR(260),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UpdatedOn DATETIME
+);
+
+CREATE TABLE tbl_HC_Bankruptcy_MultFileUpld (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    refGUID VARCHAR(64),
+    DebtorNumber BIGINT,
+    FileName VARCHAR(260),
+    UploadedFileData LONGBLOB,
+    BankruptcySno INT,
+    UploadedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_InsuranceDetails (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    TrackingID VARCHAR(100),
+    InsuranceCompanyName VARCHAR(200),
+    InsuredName VARCHAR(200),
+    MemberIDORPolicyNumber VARCHAR(100),
+    GroupNumber VARCHAR(100),
+    GroupName VARCHAR(200),
+    Status INT,
+    InsuranceCompPhoneNumber VARCHAR(20),
+    InsuranceType VARCHAR(50),
+    FileData LONGBLOB,
+    InjuryDate DATETIME,
+    Employer VARCHAR(200),
+    EmployerPhNo VARCHAR(20),
+    FileName VARCHAR(260),
+    GroupType VARCHAR(50),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_InsuranceUploadedFile (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT,
+    FileName VARCHAR(260),
+    UploadedFileData LONGBLOB,
+    InsuSno INT,
+    UploadedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_DisputeAttorney (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    TrackingID VARCHAR(100),
+    AttorneyName VARCHAR(200),
+    AttorneyPhoneNum VARCHAR(20),
+    AttorneyAddress VARCHAR(500),
+    Reason TEXT,
+    State VARCHAR(10),
+    City VARCHAR(100),
+    ZIPCode VARCHAR(10),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UpdatedOn DATETIME
+);
+
+-- Amount disputes: a payment or an adjustment not reflected, or a service billed but not provided.
+CREATE TABLE tbl_Disputes (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DisputeType VARCHAR(50) NOT NULL,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    TrackingID VARCHAR(100),
+    DisputeDate DATETIME,
+    Amount DECIMAL(18,2),
+    Remark TEXT,
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_HC_PaymentNotRefed_MultFileUpld (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT,
+    FileName VARCHAR(260),
+    UploadedFileData LONGBLOB,
+    PaymentNotRefltSno INT,
+    refGUID VARCHAR(64),
+    UploadedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_HC_AdjustmentNotReflected_MultFileUpld (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT,
+    FileName VARCHAR(260),
+    UploadedFileData LONGBLOB,
+    AdjustmentNotRefltSno INT,
+    refGUID VARCHAR(64),
+    UploadedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_DisputeOtherFeedback (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    TrackingID VARCHAR(100),
+    Remark TEXT,
+    FileData LONGBLOB,
+    FileName VARCHAR(260),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- Service requests (cases), callback requests among them, and the agent's action on each.
+CREATE TABLE tbl_Cases (
+    caseno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    ClientFunction VARCHAR(100),
+    Remark TEXT,
+    RequestAmount VARCHAR(20),
+    RPMobilePhone VARCHAR(20),
+    CallDate DATETIME,
+    Status VARCHAR(20) DEFAULT 'Open',
+    IsRead TINYINT(1) NOT NULL DEFAULT 0,
+    TagStatus TINYINT(1) NOT NULL DEFAULT 0,
+    TagRemarks TEXT,
+    AgentRemarks TEXT,
+    Fromcsaid VARCHAR(50),
+    Fromdept VARCHAR(50),
+    AgentFunction VARCHAR(100),
+    tocsaid VARCHAR(50),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    ClosedOn DATETIME
+) AUTO_INCREMENT = 100001;
+
+CREATE TABLE tbl_HCTT (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    caseno INT NOT NULL,
+    disputeSno INT,
+    ClientFunction VARCHAR(100),
+    HasAttachment VARCHAR(1),
+    tablename VARCHAR(100),
+    addedBy VARCHAR(100),
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- The callback times a client offers.
+CREATE TABLE tbl_CallBackTimeSlots (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    ClientCode VARCHAR(20) NOT NULL,
+    SlotTime VARCHAR(50) NOT NULL
+);
+
+DELIMITER //
+
+-- True when a caller's "all accounts" flag says so.
+CREATE FUNCTION fn_IsYes(Flag VARCHAR(10)) RETURNS TINYINT(1) DETERMINISTIC
+RETURN Flag IN ('Y', 'YES', 'TRUE', '1') //
+
+-- Inserting when Sno is 0 and updating row Sno otherwise; RETURN_VALUE is the row's number.
+CREATE PROCEDURE udsp_Insert_Dispute_Bankuptcy_Data_SSP(IN GUID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN Dateoffile DATETIME, IN `Case` VARCHAR(100), IN Type VARCHAR(50), IN AttoneyName VARCHAR(200),
+    IN AttroneyMobNo VARCHAR(20), IN CopyOfNotice LONGBLOB, IN FileName VARCHAR(260), IN Sno INT,
+    OUT RETURN_VALUE INT)
+BEGIN
+    IF Sno = 0 THEN
+        INSERT INTO tbl_HC_Bankruptcy (DebtorNumber, RefGUID, TrackingID, Dateoffile, CaseNumber, Type, AttorneyName, AttorneyMobNo, CopyOfNotice, FileName)
+        SELECT a.DebtorNumber, a.RefGUID, TrackingID, Dateoffile, `Case`, Type, AttoneyName, AttroneyMobNo, CopyOfNotice, FileName
+        FROM tbl_Accounts a WHERE a.RefGUID = GUID;
+        SET RETURN_VALUE = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), 0);
+    ELSE
+        UPDATE tbl_HC_Bankruptcy b
+        SET b.TrackingID = TrackingID, b.Dateoffile = Dateoffile, b.CaseNumber = `Case`, b.Type = Type,
+            b.AttorneyName = AttoneyName, b.AttorneyMobNo = AttroneyMobNo, b.CopyOfNotice = CopyOfNotice,
+            b.FileName = FileName, b.UpdatedOn = NOW()
+        WHERE b.Sno = Sno AND b.RefGUID = GUID;
+        SET RETURN_VALUE = IF(ROW_COUNT() > 0, Sno, 0);
+    END IF;
+END //
+
+-- The account's bankruptcy rows, then their uploaded files.
+CREATE PROCEDURE SP_GET_DisplayBankuptcy_SSP(IN GUID VARCHAR(64), IN DEBTORNUMBER VARCHAR(50))
+BEGIN
+    SELECT b.Sno, b.DebtorNumber, b.TrackingID, b.Dateoffile, b.CaseNumber, b.Type, b.AttorneyName, b.AttorneyMobNo, b.FileName, b.CreatedOn
+    FROM tbl_HC_Bankruptcy b WHERE b.RefGUID = GUID AND b.DebtorNumber = DEBTORNUMBER ORDER BY b.Sno;
+    SELECT f.Sno, f.BankruptcySno, f.FileName, f.UploadedOn
+    FROM tbl_HC_Bankruptcy_MultFileUpld f JOIN tbl_HC_Bankruptcy b ON b.Sno = f.BankruptcySno
+    WHERE b.RefGUID = GUID AND b.DebtorNumber = DEBTORNUMBER ORDER BY f.Sno;
+END //
+
+CREATE PROCEDURE sp_get_BankruptcyFileData(IN sno INT, IN insuNo INT)
+BEGIN
+    SELECT f.Sno, f.BankruptcySno, f.FileName, f.UploadedFileData
+    FROM tbl_HC_Bankruptcy_MultFileUpld f WHERE f.Sno = sno AND f.BankruptcySno = insuNo;
+END //
+
+-- Stores the insurance for the account, or for every account in its packet when insureAll says so;
+-- selects one new Sno per row.
+CREATE PROCEDURE sp_Insert_insuranceDetails_SSP(IN GuID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN InsuranceCompanyName VARCHAR(200), IN InsuredName VARCHAR(200), IN MemberIDORPolicyNumber VARCHAR(100),
+    IN GroupNumber VARCHAR(100), IN GroupName VARCHAR(200), IN status INT, IN InsuranceCompPhoneNumber VARCHAR(20),
+    IN InsuranceType VARCHAR(50), IN FileData LONGBLOB, IN injuryDate DATETIME, IN Employer VARCHAR(200),
+    IN EmployerPhNo VARCHAR(20), IN FileName VARCHAR(260), IN GroupType VARCHAR(50), IN insureAll VARCHAR(10))
+BEGIN
+    DECLARE firstSno, added INT;
+    INSERT INTO tbl_InsuranceDetails (DebtorNumber, RefGUID, TrackingID, InsuranceCompanyName, InsuredName, MemberIDORPolicyNumber,
+        GroupNumber, GroupName, Status, InsuranceCompPhoneNumber, InsuranceType, FileData, InjuryDate, Employer, EmployerPhNo, FileName, GroupType)
+    SELECT a.DebtorNumber, a.RefGUID, TrackingID, InsuranceCompanyName, InsuredName, MemberIDORPolicyNumber,
+        GroupNumber, GroupName, status, InsuranceCompPhoneNumber, InsuranceType, FileData, injuryDate, Employer, EmployerPhNo, FileName, GroupType
+    FROM tbl_Accounts a
+    WHERE a.RefGUID = GuID
+       OR (fn_IsYes(insureAll) AND a.PacketNumber = (SELECT p.PacketNumber FROM tbl_Accounts p WHERE p.RefGUID = GuID))
+    ORDER BY a.DebtorNumber;
+    SET added = ROW_COUNT(), firstSno = LAST_INSERT_ID();
+    SELECT i.Sno FROM tbl_InsuranceDetails i WHERE added > 0 AND i.Sno >= firstSno AND i.Sno < firstSno + added ORDER BY i.Sno;
+END //
+
+CREATE PROCEDURE sp_get_InsuranceDetailsByDebtorNumber_SSP(IN GUID VARCHAR(64))
+BEGIN
+    SELECT i.Sno, i.DebtorNumber, i.TrackingID, i.InsuranceCompanyName, i.InsuredName, i.MemberIDORPolicyNumber, i.GroupNumber,
+        i.GroupName, i.Status, i.InsuranceCompPhoneNumber, i.InsuranceType, i.InjuryDate, i.Employer, i.EmployerPhNo, i.FileName, i.GroupType
+    FROM tbl_InsuranceDetails i WHERE i.RefGUID = GUID ORDER BY i.Sno;
+    SELECT f.Sno, f.InsuSno, f.FileName, f.UploadedOn
+    FROM tbl_InsuranceUploadedFile f JOIN tbl_InsuranceDetails i ON i.Sno = f.InsuSno
+    WHERE i.RefGUID = GUID ORDER BY f.Sno;
+END //
+
+CREATE PROCEDURE sp_get_UpdateInsuranceFileData(IN sno INT, IN insuNo INT)
+BEGIN
+    SELECT f.Sno, f.InsuSno, f.FileName, f.UploadedFileData
+    FROM tbl_InsuranceUploadedFile f WHERE f.Sno = sno AND f.InsuSno = insuNo;
+END //
+
+-- The accounts that share the GUID's packet (the account itself at least).
+CREATE PROCEDURE sp_Get_AccountsInPacket(IN GUID VARCHAR(64))
+BEGIN
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, a.PacketNumber, a.CurrentBalance
+    FROM tbl_Accounts a
+    WHERE a.RefGUID = GUID OR a.PacketNumber = (SELECT p.PacketNumber FROM tbl_Accounts p WHERE p.RefGUID = GUID)
+    ORDER BY a.DebtorNumber;
+END //
+
+CREATE PROCEDURE udsp_Insert_DisputeAttorney(IN GUID VARCHAR(64), IN TrackingID VARCHAR(100), IN AttorneyName VARCHAR(200),
+    IN AttorneyPhoneNum VARCHAR(20), IN AttorneyAddress VARCHAR(500), IN Reason TEXT, IN State VARCHAR(10),
+    IN City VARCHAR(100), IN ZIPCode VARCHAR(10), IN sno INT, OUT RETURN_VALUE INT)
+BEGIN
+    IF sno = 0 THEN
+        INSERT INTO tbl_DisputeAttorney (DebtorNumber, RefGUID, TrackingID, AttorneyName, AttorneyPhoneNum, AttorneyAddress, Reason, State, City, ZIPCode)
+        SELECT a.DebtorNumber, a.RefGUID, TrackingID, AttorneyName, AttorneyPhoneNum, AttorneyAddress, Reason, State, City, ZIPCode
+        FROM tbl_Accounts a WHERE a.RefGUID = GUID;
+        SET RETURN_VALUE = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), 0);
+    ELSE
+        UPDATE tbl_DisputeAttorney d
+        SET d.TrackingID = TrackingID, d.AttorneyName = AttorneyName, d.AttorneyPhoneNum = AttorneyPhoneNum,
+            d.AttorneyAddress = AttorneyAddress, d.Reason = Reason, d.State = State, d.City = City, d.ZIPCode = ZIPCode, d.UpdatedOn = NOW()
+        WHERE d.Sno = sno AND d.RefGUID = GUID;
+        SET RETURN_VALUE = IF(ROW_COUNT() > 0, sno, 0);
+    END IF;
+END //
+
+CREATE PROCEDURE SP_GET_Bind_DisputeAttorney(IN GUID VARCHAR(64), IN DEBTORNUMBER VARCHAR(50))
+BEGIN
+    SELECT d.Sno, d.DebtorNumber, d.TrackingID, d.AttorneyName, d.AttorneyPhoneNum, d.AttorneyAddress, d.Reason, d.State, d.City, d.ZIPCode
+    FROM tbl_DisputeAttorney d WHERE d.RefGUID = GUID AND d.DebtorNumber = DEBTORNUMBER ORDER BY d.Sno;
+END //
+
+-- Stores an amount dispute for the account, or for every account in its packet when AllAccount
+-- says so; selects one new Sno per row.
+CREATE PROCEDURE usp_AddDispute(IN DisputeType VARCHAR(50), IN GUID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN DisputeDate DATETIME, IN Amount DECIMAL(18,2), IN Remark TEXT, IN AllAccount VARCHAR(10))
+BEGIN
+    DECLARE firstSno, added INT;
+    INSERT INTO tbl_Disputes (DisputeType, DebtorNumber, RefGUID, TrackingID, DisputeDate, Amount, Remark)
+    SELECT DisputeType, a.DebtorNumber, a.RefGUID, TrackingID, DisputeDate, Amount, Remark
+    FROM tbl_Accounts a
+    WHERE a.RefGUID = GUID
+       OR (fn_IsYes(AllAccount) AND a.PacketNumber = (SELECT p.PacketNumber FROM tbl_Accounts p WHERE p.RefGUID = GUID))
+    ORDER BY a.DebtorNumber;
+    SET added = ROW_COUNT(), firstSno = LAST_INSERT_ID();
+    SELECT d.Sno FROM tbl_Disputes d WHERE added > 0 AND d.Sno >= firstSno AND d.Sno < firstSno + added ORDER BY d.Sno;
+END //
+
+CREATE PROCEDURE Insert_DisputePaymentNotReflectedData_SSP(IN GuID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN MissingPaymentdate DATETIME, IN PaymentMissingAmnt DECIMAL(18,2), IN Remark TEXT, IN AllAccount VARCHAR(10))
+BEGIN
+    CALL usp_AddDispute('PaymentNotReflected', GuID, TrackingID, MissingPaymentdate, PaymentMissingAmnt, Remark, AllAccount);
+END //
+
+CREATE PROCEDURE Insert_DisputeAdjustmentNotReflectedData_SSP(IN GUID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN MissingAdjdate DATETIME, IN AdjMissingAmnt DECIMAL(18,2), IN Remark TEXT, IN AllAccount VARCHAR(10))
+BEGIN
+    CALL usp_AddDispute('AdjustmentNotReflected', GUID, TrackingID, MissingAdjdate, AdjMissingAmnt, Remark, AllAccount);
+END //
+
+CREATE PROCEDURE Insert_Dispute_Service_billed_was_not_provided_Data_SSP(IN GUID VARCHAR(64), IN TrackingID VARCHAR(100),
+    IN DisputedDate DATETIME, IN DisputedAmnt DECIMAL(18,2), IN Remark TEXT, IN AllAccount VARCHAR(10))
+BEGIN
+    CALL usp_AddDispute('ServiceNotProvided', GUID, TrackingID, DisputedDate, DisputedAmnt, Remark, AllAccount);
+END //
+
+CREATE PROCEDURE Sp_GetDisputeAccountData(IN RefGuid VARCHAR(64))
+BEGIN
+    SELECT d.Sno, d.DisputeType, d.DebtorNumber, d.TrackingID, d.DisputeDate, d.Amount, d.Remark, d.CreatedOn
+    FROM tbl_Disputes d WHERE d.RefGUID = RefGuid ORDER BY d.Sno;
+END //
+
+CREATE PROCEDURE udsp_Insert_DisputeOtherFeedbackData(IN GUID VARCHAR(64), IN TrackingID VARCHAR(100), IN Remark TEXT,
+    IN FileData LONGBLOB, IN FileName VARCHAR(260), OUT RETURN_VALUE INT)
+BEGIN
+    INSERT INTO tbl_DisputeOtherFeedback (DebtorNumber, RefGUID, TrackingID, Remark, FileData, FileName)
+    SELECT a.DebtorNumber, a.RefGUID, TrackingID, Remark, FileData, FileName FROM tbl_Accounts a WHERE a.RefGUID = GUID;
+    SET RETURN_VALUE = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), 0);
+END //
+
+-- Opens a case for the account and selects its number.
+CREATE PROCEDURE CO_RaiseSR_for_Custom_Offer_Request(IN RefGuid VARCHAR(64), IN Client_Function VARCHAR(100),
+    IN Remark TEXT, IN Request_Amount VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_Cases (DebtorNumber, RefGUID, ClientFunction, Remark, RequestAmount)
+    SELECT a.DebtorNumber, a.RefGUID, Client_Function, Remark, Request_Amount FROM tbl_Accounts a WHERE a.RefGUID = RefGuid;
+    SELECT c.caseno FROM tbl_Cases c WHERE ROW_COUNT() > 0 AND c.caseno = LAST_INSERT_ID();
+END //
+
+CREATE PROCEDURE sp_Insert_HCTT(IN caseno INT, IN disputeSno INT, IN ClientFunction VARCHAR(100), IN HasAttachment VARCHAR(1),
+    IN tablename VARCHAR(100), IN addedBy VARCHAR(100))
+BEGIN
+    INSERT INTO tbl_HCTT (caseno, disputeSno, ClientFunction, HasAttachment, tablename, addedBy)
+    SELECT c.caseno, disputeSno, ClientFunction, HasAttachment, tablename, addedBy FROM tbl_Cases c WHERE c.caseno = caseno;
+END //
+
+CREATE PROCEDURE sp_Get_PatientSRDetails(IN DebtorNumber VARCHAR(50))
+BEGIN
+    SELECT c.caseno, c.ClientFunction, c.Remark, c.RequestAmount, c.Status, c.IsRead, c.TagStatus, c.TagRemarks, c.CreatedOn, c.ClosedOn
+    FROM tbl_Cases c WHERE c.DebtorNumber = DebtorNumber ORDER BY c.caseno;
+END //
+
+CREATE PROCEDURE SP_Capture_AgentRemarksDetails(IN caseno VARCHAR(20))
+BEGIN
+    SELECT c.caseno, c.TagRemarks, c.AgentRemarks, c.Fromcsaid, c.Fromdept, c.AgentFunction, c.tocsaid, c.Status, c.ClosedOn
+    FROM tbl_Cases c WHERE c.caseno = caseno;
+END //
+
+CREATE PROCEDURE sp_UpdateReadStatus(IN Caseno INT)
+BEGIN
+    UPDATE tbl_Cases c SET c.IsRead = 1 WHERE c.caseno = Caseno;
+END //
+
+CREATE PROCEDURE sp_UpdateTagstatus(IN Caseno VARCHAR(20), IN Remarks TEXT)
+BEGIN
+    UPDATE tbl_Cases c SET c.TagStatus = 1, c.TagRemarks = Remarks WHERE c.caseno = Caseno;
+END //
+
+-- Closes a case that is not closed yet, with the agent's remark.
+CREATE PROCEDURE sp_AgentActionOnDisputeReview_CallbackRequest(IN Caseno INT, IN Remarks TEXT, IN Fromcsaid VARCHAR(50),
+    IN Fromdept VARCHAR(50), IN `function` VARCHAR(100), IN tocsaid VARCHAR(50))
+BEGIN
+    UPDATE tbl_Cases c
+    SET c.Status = 'Closed', c.ClosedOn = NOW(), c.AgentRemarks = Remarks, c.Fromcsaid = Fromcsaid, c.Fromdept = Fromdept,
+        c.AgentFunction = `function`, c.tocsaid = tocsaid
+    WHERE c.caseno = Caseno AND NOT (c.Status <=> 'Closed');
+END //
+
+CREATE PROCEDURE udsp_GetScheduleTimeForCallBackRequest(IN GUID VARCHAR(64))
+BEGIN
+    SELECT s.Sno, s.SlotTime FROM tbl_CallBackTimeSlots s JOIN tbl_Accounts a ON a.ClientCode = s.ClientCode
+    WHERE a.RefGUID = GUID ORDER BY s.Sno;
+END //
+
+-- A callback request is a case of the account; RETURN_VALUE is its case number.
+CREATE PROCEDURE udsp_Insert_CallBackRequestDetails(IN GUID VARCHAR(64), IN DebtorNumber VARCHAR(50), IN RPMobilePhone VARCHAR(20),
+    IN CallDate DATETIME, IN Status VARCHAR(20), OUT RETURN_VALUE INT)
+BEGIN
+    INSERT INTO tbl_Cases (DebtorNumber, RefGUID, ClientFunction, RPMobilePhone, CallDate, Status)
+    SELECT a.DebtorNumber, a.RefGUID, 'CallBackRequest', RPMobilePhone, CallDate, Status
+    FROM tbl_Accounts a WHERE a.RefGUID = GUID AND a.DebtorNumber = DebtorNumber;
+    SET RETURN_VALUE = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), 0);
+END //
+
+-- The account's latest callback request that is neither cancelled nor closed.
+CREATE PROCEDURE SP_GetCallbackCaseNum_SSP(IN GUID VARCHAR(64))
+BEGIN
+    SELECT c.caseno FROM tbl_Cases c
+    WHERE c.RefGUID = GUID AND c.ClientFunction = 'CallBackRequest' AND IFNULL(c.Status, '') NOT IN ('Cancelled', 'Closed')
+    ORDER BY c.caseno DESC LIMIT 1;
+END //
+
+CREATE PROCEDURE udsp_Update_CallBackRequestDetails(IN GUID VARCHAR(64))
+BEGIN
+    UPDATE tbl_Cases c SET c.Status = 'Cancelled'
+    WHERE c.RefGUID = GUID AND c.ClientFunction = 'CallBackRequest' AND IFNULL(c.Status, '') NOT IN ('Cancelled', 'Closed');
+END //
+
+CREATE PROCEDURE sp_Get_CallCenterMobEmailID_SSP(IN GUID VARCHAR(64))
+BEGIN
+    SELECT c.CallCenterPhone, c.CallCenterEmail, c.ClientName
+    FROM tbl_Accounts a JOIN tbl_Clients c ON c.ClientCode = a.ClientCode AND c.SourceSystem = a.SourceSystem
+    WHERE a.RefGUID = GUID;
 END //
 
 DELIMITER ;

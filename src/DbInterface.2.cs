@@ -878,8 +878,7 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// result is never assigned from the command, so this method always returns 0, whether or
-        /// not the insert succeeded.
+        /// Returns the rows affected by the insert, or 0 on failure.
         /// </summary>
         public static int Insert_HCTT(int caseno, int disputeSno, string ClientFunction, string HasAttachment, string tablename, string addedBy, string connstr)
         {
@@ -903,7 +902,7 @@ namespace DBInterface
 
                     try
                     {
-                        cmd.ExecuteNonQuery();
+                        result = cmd.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {

@@ -11,9 +11,9 @@ namespace SqlServerStandIn
     /// <summary>
     /// Serves one TDS connection, with one MariaDB connection behind it.
     /// </summary>
-    internal sealed class TdsSession
+    internal sealed partial class TdsSession
     {
-        private const byte SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
+        private const byte SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04, Attention = 0x06, BulkLoad = 0x07, Login7 = 0x10, PreLogin = 0x12;
         private const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
         private const ushort CurCmdSelect = 0xC1, CurCmdUpdate = 0xC5;
 
@@ -59,6 +59,9 @@ namespace SqlServerStandIn
                             break;
                         case SqlBatch:
                             AnswerBatch(message);
+                            break;
+                        case BulkLoad:
+                            AnswerBulkLoad(message);
                             break;
                         case Attention:
                             WriteDone(0xFD, DoneAttention, 0, 0);
@@ -282,7 +285,10 @@ namespace SqlServerStandIn
             string text = Encoding.Unicode.GetString(message, headers, message.Length - headers);
             try
             {
-                ExecuteText(text, Enumerable.Empty<RpcParameter>(), 0xFD);
+                if (!AnswerBulkCopyBatch(text))
+                {
+                    ExecuteText(text, Enumerable.Empty<RpcParameter>(), 0xFD);
+                }
             }
             catch (Exception ex) when (ex is MySqlException || ex is SqlError)
             {
@@ -309,7 +315,7 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Runs a command and sends each result set, then the rows its last statement changed.
+        /// Runs a command and sends each result set, then the count of rows it changed.
         /// </summary>
         private void SendResults(MySqlCommand cmd, byte doneToken)
         {
@@ -324,16 +330,11 @@ namespace SqlServerStandIn
                     }
                     System.Collections.ObjectModel.ReadOnlyCollection<System.Data.Common.DbColumn> schema = reader.GetColumnSchema();
                     TdsType[] types = new TdsType[reader.FieldCount];
-                    tokens.Write((byte)0x81);
-                    tokens.Write((ushort)types.Length);
                     for (int i = 0; i < types.Length; i++)
                     {
                         types[i] = TdsType.ForClr(reader.GetFieldType(i), schema[i].NumericScale ?? 0);
-                        tokens.Write(0u);
-                        tokens.Write((ushort)0x0001);
-                        types[i].Write(tokens);
-                        WriteBVarChar(reader.GetName(i));
                     }
+                    WriteColumns(schema.Select(c => c.ColumnName).ToArray(), types);
                     long rows = 0;
                     while (reader.Read())
                     {
@@ -349,7 +350,7 @@ namespace SqlServerStandIn
                 while (reader.NextResult());
                 affected = reader.RecordsAffected;
             }
-            if (affected > 0)
+            if (affected >= 0)
             {
                 WriteDone(doneToken, DoneMore | DoneCount, CurCmdUpdate, affected);
             }
@@ -515,6 +516,19 @@ namespace SqlServerStandIn
         {
             tokens.Write((ushort)text.Length);
             tokens.Write(Encoding.Unicode.GetBytes(text));
+        }
+
+        private void WriteColumns(string[] names, TdsType[] types)
+        {
+            tokens.Write((byte)0x81);
+            tokens.Write((ushort)types.Length);
+            for (int i = 0; i < types.Length; i++)
+            {
+                tokens.Write(0u);
+                tokens.Write((ushort)0x0009);
+                types[i].Write(tokens);
+                WriteBVarChar(names[i]);
+            }
         }
 
         private void WriteEnvChange(byte type, string newValue, string oldValue)

@@ -46,11 +46,11 @@ namespace DBInterface.Tests
         }
 
         /// <summary>Adds an account and its client; returns the debtor number.</summary>
-        public static long Account(string clientCode = "HOSP", int sourceSystem = 1, string email = "rp@example.com", string mobile = "2125550100")
+        public static long Account(string clientCode = "HOSP", int sourceSystem = 1, string email = "rp@example.com", string mobile = "2125550100", string packet = null)
         {
             long debtor = Unique();
-            Query("INSERT INTO tbl_Accounts (DebtorNumber, RefGUID, ClientCode, SourceSystem, RPNameFirst, RPNameMiddle, RPNameLast, EmailID, MobileNum, CurrentBalance) VALUES (@p0, @p1, @p2, @p3, 'Ann', 'B', 'Lee', @p4, @p5, 250.75)",
-                debtor, Guid(debtor), clientCode, sourceSystem, email, mobile);
+            Query("INSERT INTO tbl_Accounts (DebtorNumber, RefGUID, ClientCode, SourceSystem, RPNameFirst, RPNameMiddle, RPNameLast, EmailID, MobileNum, CurrentBalance, PacketNumber) VALUES (@p0, @p1, @p2, @p3, 'Ann', 'B', 'Lee', @p4, @p5, 250.75, @p6)",
+                debtor, Guid(debtor), clientCode, sourceSystem, email, mobile, packet);
             return debtor;
         }
 

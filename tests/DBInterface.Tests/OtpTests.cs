@@ -41,7 +41,7 @@ namespace DBInterface.Tests
         public void ClientSettingsAndApiInformation_MatchOnlyTheirKeys()
         {
             string client = "C" + Db.Unique();
-            Db.Query("INSERT INTO tbl_Clients VALUES (@p0, 3, 'Hospital', 'billing@hosp.org', 'Billing', '55501', 'AC9')", client);
+            Db.Query("INSERT INTO tbl_Clients (ClientCode, SourceSystem, ClientName, FromEmailID, FromName, SMSOriginator, SMSAccountSid) VALUES (@p0, 3, 'Hospital', 'billing@hosp.org', 'Billing', '55501', 'AC9')", client);
             long debtor = Db.Account(client, 3);
 
             Assert.Equal("billing@hosp.org", DbInterface.GetClientEmail_Details(client, 3, Db.SqlServer).Rows[0]["FromEmailID"]);
