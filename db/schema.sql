@@ -26,7 +26,12 @@ CREATE TABLE tbl_Accounts (
     ZIP VARCHAR(10),
     StatusCode VARCHAR(20),
     CurrentBalance DECIMAL(18,2) NOT NULL DEFAULT 0,
-    MobileOptedOut TINYINT(1) NOT NULL DEFAULT 0,
+    FinClass VARCHAR(20),
+    EmailStrategy VARCHAR(50),
+    OptOutEmail TINYINT(1) NOT NULL DEFAULT 0,
+    OptOutHome TINYINT(1) NOT NULL DEFAULT 0,
+    OptOutWork TINYINT(1) NOT NULL DEFAULT 0,
+    OptOutMobile TINYINT(1) NOT NULL DEFAULT 0,
     ShortenURL VARCHAR(500),
     PacketNumber VARCHAR(20),
     KEY (RefGUID)
@@ -388,7 +393,7 @@ END //
 
 CREATE PROCEDURE sp_Update_As_MobileOptedout(IN CubsRefNum VARCHAR(50))
 BEGIN
-    UPDATE tbl_Accounts a SET a.MobileOptedOut = 1 WHERE a.DebtorNumber = CubsRefNum;
+    UPDATE tbl_Accounts a SET a.OptOutMobile = 1 WHERE a.DebtorNumber = CubsRefNum;
 END //
 
 CREATE PROCEDURE sp_Insert_PatientNotes(IN CubsRefNum VARCHAR(50), IN comment TEXT, IN StatusCode VARCHAR(20),
@@ -416,13 +421,13 @@ BEGIN
     WHERE a.DebtorNumber = CubsRefNum AND a.SourceSystem = SourceSystem AND a.ClientCode = ClientCode;
 END //
 
--- Two result sets: the account's email address, then its mobile number unless it has opted out.
+-- Two result sets: the account's email address, then its mobile number, each unless opted out.
 CREATE PROCEDURE sp_Get_EmailIDMobileNo(IN CubRefNo VARCHAR(50), IN refGuid VARCHAR(64))
 BEGIN
     SELECT a.EmailID FROM tbl_Accounts a
-    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.EmailID <> '';
+    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.EmailID <> '' AND a.OptOutEmail = 0;
     SELECT a.MobileNum FROM tbl_Accounts a
-    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.MobileNum <> '' AND a.MobileOptedOut = 0;
+    WHERE a.DebtorNumber = CubRefNo AND a.RefGUID = refGuid AND a.MobileNum <> '' AND a.OptOutMobile = 0;
 END //
 
 CREATE PROCEDURE sp_get_PatientRPNameDetails(IN RefGUID VARCHAR(64))
@@ -867,6 +872,283 @@ BEGIN
     SELECT c.CallCenterPhone, c.CallCenterEmail, c.ClientName
     FROM tbl_Accounts a JOIN tbl_Clients c ON c.ClientCode = a.ClientCode AND c.SourceSystem = a.SourceSystem
     WHERE a.RefGUID = GUID;
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Account look-ups, financial assistance, FAQs, profile, status and surveys
+-- ---------------------------------------------------------------------------------------------
+-- An account's charges.
+CREATE TABLE tbl_Charges (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    ServiceDate DATETIME,
+    ChargeDesc VARCHAR(200),
+    Amount DECIMAL(18,2),
+    KEY (DebtorNumber)
+);
+
+CREATE TABLE tbl_States (
+    StateCode VARCHAR(10) NOT NULL PRIMARY KEY,
+    StateName VARCHAR(100) NOT NULL
+);
+
+-- The yearly income limit for financial assistance, by client, state and household size.
+CREATE TABLE tbl_PersonAnnualIncome (
+    ClientCode VARCHAR(20) NOT NULL,
+    StateCode VARCHAR(10) NOT NULL,
+    NoOfPerson INT NOT NULL,
+    AnnualIncome DECIMAL(18,2) NOT NULL,
+    PRIMARY KEY (ClientCode, StateCode, NoOfPerson)
+);
+
+CREATE TABLE tbl_FinanceAssistance (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    Householdgrossincome DECIMAL(18,2),
+    PeopleInHousehold INT,
+    PacketNumber VARCHAR(20),
+    PeopleUnder18 VARCHAR(10),
+    Status VARCHAR(20),
+    AddedBy VARCHAR(100),
+    UserType VARCHAR(20),
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- The financial-assistance forms a client offers.
+CREATE TABLE tbl_FinancialAssistanceForms (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    ClientCode VARCHAR(20) NOT NULL,
+    FormName VARCHAR(200) NOT NULL,
+    PDFLink VARCHAR(500) NOT NULL
+);
+
+-- FAQ rows, for signed-in visitors or not, each for a range of payment scores.
+CREATE TABLE tbl_FAQ (
+    FaqID INT AUTO_INCREMENT PRIMARY KEY,
+    IsAuth INT NOT NULL,
+    MinScore INT NOT NULL,
+    MaxScore INT NOT NULL,
+    Question TEXT NOT NULL,
+    Answer TEXT NOT NULL,
+    SortOrder INT NOT NULL DEFAULT 0
+);
+
+-- Who changed an account's status, and what to.
+CREATE TABLE tbl_StatusHistory (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    StatusCode VARCHAR(20),
+    FinClass VARCHAR(20),
+    AddedBy VARCHAR(100),
+    UserType VARCHAR(20),
+    AddedThrough VARCHAR(50) NOT NULL,
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_EmailStrategyLog (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    EmailStrategy VARCHAR(50),
+    CreatedBy VARCHAR(100),
+    EventSource VARCHAR(100),
+    Details TEXT,
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_ExitReason (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    RefGUID VARCHAR(64),
+    TrackID VARCHAR(100),
+    CubsRefNum VARCHAR(50),
+    ExitReason TEXT,
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE tbl_PatientSurvey (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber VARCHAR(50),
+    PageName VARCHAR(100),
+    RatingValue INT,
+    Comments TEXT,
+    AddedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+DELIMITER //
+
+CREATE PROCEDURE sp_Get_Patient_MinimalDetailsFirststep_SSP(IN GUID VARCHAR(64))
+BEGIN
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, c.ClientName, a.RPNameFirst, a.RPNameMiddle, a.RPNameLast,
+        a.CurrentBalance, a.StatusCode, a.PacketNumber
+    FROM tbl_Accounts a LEFT JOIN tbl_Clients c ON c.ClientCode = a.ClientCode AND c.SourceSystem = a.SourceSystem
+    WHERE a.RefGUID = GUID;
+END //
+
+CREATE PROCEDURE sp_Get_PatientSummerOfChargeDesc(IN Refguid VARCHAR(64))
+BEGIN
+    SELECT ch.DebtorNumber, ch.ServiceDate, ch.ChargeDesc, ch.Amount
+    FROM tbl_Charges ch JOIN tbl_Accounts a ON a.DebtorNumber = ch.DebtorNumber
+    WHERE a.RefGUID = Refguid ORDER BY ch.ServiceDate, ch.Sno;
+END //
+
+CREATE PROCEDURE sp_Get_PatientAccountLatName(IN AccountNumber VARCHAR(50), IN LastName VARCHAR(100))
+BEGIN
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, a.SourceSystem, a.RPNameFirst, a.RPNameLast
+    FROM tbl_Accounts a WHERE a.DebtorNumber = AccountNumber AND a.RPNameLast = LastName;
+END //
+
+CREATE PROCEDURE CO_GetCustomerDetailsByID(IN CustomerID VARCHAR(64))
+BEGIN
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, a.SourceSystem, a.RPNameFirst, a.RPNameMiddle, a.RPNameLast,
+        a.EmailID, a.MobileNum, a.HomePhone, a.WorkPhone, a.Address1, a.Address2, a.City, a.State, a.ZIP, a.CurrentBalance
+    FROM tbl_Accounts a WHERE a.RefGUID = CustomerID;
+END //
+
+CREATE PROCEDURE Get_hospitalid(IN Refgud VARCHAR(64))
+BEGIN
+    SELECT c.ClientCode, c.SourceSystem, c.ClientName
+    FROM tbl_Accounts a JOIN tbl_Clients c ON c.ClientCode = a.ClientCode AND c.SourceSystem = a.SourceSystem
+    WHERE a.RefGUID = Refgud;
+END //
+
+CREATE PROCEDURE sp_MC_GetGUID(IN DebtorNumber VARCHAR(50), IN sourcesystem INT, IN clientcode VARCHAR(20))
+BEGIN
+    SELECT a.RefGUID FROM tbl_Accounts a
+    WHERE a.DebtorNumber = DebtorNumber AND a.SourceSystem = sourcesystem AND a.ClientCode = clientcode;
+END //
+
+-- The debtor numbers that share the account's packet (the account itself at least).
+CREATE PROCEDURE sp_HC_GetAllDebtorNumber(IN DebtorNumber VARCHAR(50))
+BEGIN
+    SELECT a.DebtorNumber FROM tbl_Accounts a
+    WHERE a.DebtorNumber = DebtorNumber
+       OR a.PacketNumber = (SELECT p.PacketNumber FROM tbl_Accounts p WHERE p.DebtorNumber = DebtorNumber)
+    ORDER BY a.DebtorNumber;
+END //
+
+CREATE PROCEDURE sp_Get_PacketNumber(IN DebtorNumber VARCHAR(50))
+BEGIN
+    SELECT a.DebtorNumber, a.PacketNumber FROM tbl_Accounts a WHERE a.DebtorNumber = DebtorNumber;
+END //
+
+CREATE PROCEDURE sp_CheckCustomerDetail(IN SourceSystem INT, IN Debtor VARCHAR(50), IN RefGUID VARCHAR(64))
+BEGIN
+    SELECT a.ClientCode FROM tbl_Accounts a
+    WHERE a.SourceSystem = SourceSystem AND a.DebtorNumber = Debtor AND a.RefGUID = RefGUID;
+END //
+
+CREATE PROCEDURE sp_Get_CheckstateofPatient(IN DebtorNumber VARCHAR(50))
+BEGIN
+    SELECT a.DebtorNumber, s.StateCode, s.StateName
+    FROM tbl_Accounts a JOIN tbl_States s ON s.StateCode = a.State
+    WHERE a.DebtorNumber = DebtorNumber;
+END //
+
+CREATE PROCEDURE sp_Get_PersonAnnualIncome(IN NoOfPerson INT, IN PersonStateCode VARCHAR(10), IN REfguid VARCHAR(64))
+BEGIN
+    SELECT i.StateCode, i.NoOfPerson, i.AnnualIncome
+    FROM tbl_PersonAnnualIncome i JOIN tbl_Accounts a ON a.ClientCode = i.ClientCode
+    WHERE a.RefGUID = REfguid AND i.StateCode = PersonStateCode AND i.NoOfPerson = NoOfPerson;
+END //
+
+CREATE PROCEDURE sp_Insert_FinanceAssistanceDetails(IN RefGuid VARCHAR(64), IN Householdgrossincome DECIMAL(18,2),
+    IN ofpeopleinhouseholdincludedinyourtaxes INT, IN PacketNumber VARCHAR(20), IN Peopleyourhouseholdunderageof18 VARCHAR(10),
+    IN Status VARCHAR(20), IN addedby VARCHAR(100), IN usertype VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_FinanceAssistance (DebtorNumber, RefGUID, Householdgrossincome, PeopleInHousehold, PacketNumber, PeopleUnder18, Status, AddedBy, UserType)
+    SELECT a.DebtorNumber, a.RefGUID, Householdgrossincome, ofpeopleinhouseholdincludedinyourtaxes, PacketNumber,
+        Peopleyourhouseholdunderageof18, Status, addedby, usertype
+    FROM tbl_Accounts a WHERE a.RefGUID = RefGuid;
+END //
+
+CREATE PROCEDURE sp_GetFinancialAssitencePDFLinks(IN REFGUID VARCHAR(64))
+BEGIN
+    SELECT f.FormName, f.PDFLink
+    FROM tbl_FinancialAssistanceForms f JOIN tbl_Accounts a ON a.ClientCode = f.ClientCode
+    WHERE a.RefGUID = REFGUID ORDER BY f.Sno;
+END //
+
+CREATE PROCEDURE sp_Get_FAQ(IN IsAuth INT, IN PP_Score INT)
+BEGIN
+    SELECT f.FaqID, f.Question, f.Answer FROM tbl_FAQ f
+    WHERE f.IsAuth = IsAuth AND PP_Score BETWEEN f.MinScore AND f.MaxScore
+    ORDER BY f.SortOrder, f.FaqID;
+END //
+
+CREATE PROCEDURE SP_GetStateList()
+BEGIN
+    SELECT s.StateCode, s.StateName FROM tbl_States s ORDER BY s.StateName;
+END //
+
+CREATE PROCEDURE sp_Update_CommunicationPref(IN CubsRefID VARCHAR(50), IN Email INT, IN Home INT, IN Mobile INT, IN Work INT)
+BEGIN
+    UPDATE tbl_Accounts a SET a.OptOutEmail = Email, a.OptOutHome = Home, a.OptOutMobile = Mobile, a.OptOutWork = Work
+    WHERE a.DebtorNumber = CubsRefID;
+END //
+
+-- Updates the account's contact details and selects the number of accounts updated.
+CREATE PROCEDURE SP_Update_ProfileinformationDetailsSPP(IN CubsRefID VARCHAR(50), IN EmailAddress VARCHAR(200),
+    IN Address1 VARCHAR(200), IN Address2 VARCHAR(200), IN City VARCHAR(100), IN State VARCHAR(10), IN ZIP VARCHAR(10),
+    IN HomePhone VARCHAR(20), IN WorkPhone VARCHAR(20), IN Mobile VARCHAR(20))
+BEGIN
+    UPDATE tbl_Accounts a
+    SET a.EmailID = EmailAddress, a.Address1 = Address1, a.Address2 = Address2, a.City = City, a.State = State, a.ZIP = ZIP,
+        a.HomePhone = HomePhone, a.WorkPhone = WorkPhone, a.MobileNum = Mobile
+    WHERE a.DebtorNumber = CubsRefID;
+    SELECT ROW_COUNT() AS UpdatedAccounts;
+END //
+
+-- Sets the account's status and financial class and records who did it, through which call.
+CREATE PROCEDURE usp_SetStatus(IN AddedThrough VARCHAR(50), IN UserGuid VARCHAR(64), IN StatusCode VARCHAR(20),
+    IN MAFinClass VARCHAR(20), IN addedby VARCHAR(100), IN Usertype VARCHAR(20))
+BEGIN
+    UPDATE tbl_Accounts a SET a.StatusCode = StatusCode, a.FinClass = MAFinClass WHERE a.RefGUID = UserGuid;
+    INSERT INTO tbl_StatusHistory (DebtorNumber, StatusCode, FinClass, AddedBy, UserType, AddedThrough)
+    SELECT a.DebtorNumber, StatusCode, MAFinClass, addedby, Usertype, AddedThrough FROM tbl_Accounts a WHERE a.RefGUID = UserGuid;
+END //
+
+CREATE PROCEDURE sp_HC_Updatestatus_Agent(IN UserGuid VARCHAR(64), IN StatusCode VARCHAR(20), IN MAFinClass VARCHAR(20),
+    IN addedby VARCHAR(100), IN Usertype VARCHAR(20))
+BEGIN
+    CALL usp_SetStatus('Updatestatus_Agent', UserGuid, StatusCode, MAFinClass, addedby, Usertype);
+END //
+
+CREATE PROCEDURE update_StatusCodesPmtDoing(IN UserGuid VARCHAR(64), IN StatusCode VARCHAR(20), IN MAFinClass VARCHAR(20),
+    IN addedby VARCHAR(100), IN Usertype VARCHAR(20))
+BEGIN
+    CALL usp_SetStatus('StatusCodesPmtDoing', UserGuid, StatusCode, MAFinClass, addedby, Usertype);
+END //
+
+CREATE PROCEDURE update_StatusCodescancelling(IN UserGuid VARCHAR(64), IN StatusCode VARCHAR(20), IN MAFinClass VARCHAR(20),
+    IN addedby VARCHAR(100), IN Usertype VARCHAR(20))
+BEGIN
+    CALL usp_SetStatus('StatusCodescancelling', UserGuid, StatusCode, MAFinClass, addedby, Usertype);
+END //
+
+CREATE PROCEDURE CO_SwitchMailStrategy(IN CubsRefNo VARCHAR(50), IN EmailStrategy VARCHAR(50), IN CreatedBy VARCHAR(100))
+BEGIN
+    UPDATE tbl_Accounts a SET a.EmailStrategy = EmailStrategy WHERE a.DebtorNumber = CubsRefNo;
+    INSERT INTO tbl_EmailStrategyLog (DebtorNumber, EmailStrategy, CreatedBy, EventSource)
+    SELECT a.DebtorNumber, EmailStrategy, CreatedBy, 'SwitchMailStrategy' FROM tbl_Accounts a WHERE a.DebtorNumber = CubsRefNo;
+END //
+
+CREATE PROCEDURE udsp_SwitchEmailStrategyToHold(IN CubsRefNo VARCHAR(50), IN CreatedBy VARCHAR(100), IN EventSource VARCHAR(100), IN Details TEXT)
+BEGIN
+    UPDATE tbl_Accounts a SET a.EmailStrategy = 'HOLD' WHERE a.DebtorNumber = CubsRefNo;
+    INSERT INTO tbl_EmailStrategyLog (DebtorNumber, EmailStrategy, CreatedBy, EventSource, Details)
+    SELECT a.DebtorNumber, 'HOLD', CreatedBy, EventSource, Details FROM tbl_Accounts a WHERE a.DebtorNumber = CubsRefNo;
+END //
+
+CREATE PROCEDURE sp_Insert_ExitReason_Unauth(IN GUID VARCHAR(64), IN TrackID VARCHAR(100), IN CubsRefNum VARCHAR(50), IN ExitReason TEXT)
+BEGIN
+    INSERT INTO tbl_ExitReason (RefGUID, TrackID, CubsRefNum, ExitReason) VALUES (GUID, TrackID, CubsRefNum, ExitReason);
+END //
+
+CREATE PROCEDURE sp_insert_PatientSurvey_StarRating(IN DebtorNbr VARCHAR(50), IN PageName VARCHAR(100), IN RatingValue INT, IN comments TEXT)
+BEGIN
+    INSERT INTO tbl_PatientSurvey (DebtorNumber, PageName, RatingValue, Comments) VALUES (DebtorNbr, PageName, RatingValue, comments);
 END //
 
 DELIMITER ;

@@ -29,7 +29,7 @@ namespace DBInterface.Tests
             Assert.Equal("smtp refused", Db.Query("SELECT Exception FROM tbl_PreSendEmail_Exception WHERE MessageID = @p0", email).Rows[0][0]);
             Assert.Equal("api refused", Db.Query("SELECT Exception FROM tbl_PreSendSMS_Exception WHERE MessageID = @p0", text).Rows[0][0]);
             Assert.Equal("30003", Db.Query("SELECT ErrorCode FROM tbl_SMS_MessageResource_Log WHERE MessageSid = @p0", "SM" + text).Rows[0][0]);
-            Assert.Equal(true, Db.Query("SELECT MobileOptedOut FROM tbl_Accounts WHERE DebtorNumber = @p0", debtor).Rows[0][0]);
+            Assert.Equal(true, Db.Query("SELECT OptOutMobile FROM tbl_Accounts WHERE DebtorNumber = @p0", debtor).Rows[0][0]);
         }
 
         [Fact]
