@@ -86,7 +86,9 @@ CREATE TABLE tbl_PreSendEmailQueue (
     IsSent TINYINT(1) NOT NULL DEFAULT 0,
     TransmissionID VARCHAR(100),
     FinalMessageBody LONGTEXT,
-    SentOn DATETIME
+    SentOn DATETIME,
+    ReceiptSno INT,
+    ReceiptType VARCHAR(20)
 );
 
 CREATE TABLE tbl_PreSendSMSQueue (
@@ -1149,6 +1151,310 @@ END //
 CREATE PROCEDURE sp_insert_PatientSurvey_StarRating(IN DebtorNbr VARCHAR(50), IN PageName VARCHAR(100), IN RatingValue INT, IN comments TEXT)
 BEGIN
     INSERT INTO tbl_PatientSurvey (DebtorNumber, PageName, RatingValue, Comments) VALUES (DebtorNbr, PageName, RatingValue, comments);
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Payment plans, completed payments, card payments by request, cancellations and receipts
+-- ---------------------------------------------------------------------------------------------
+-- A plan (an offer, as the class CustomerOffer names its fields).
+CREATE TABLE tbl_CustomerOffer (
+    CustomerOfferId INT AUTO_INCREMENT PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    PaymentStartDate DATETIME,
+    InstallmentType VARCHAR(20),
+    NoofInstallment INT,
+    PaymentAmount DOUBLE,
+    CurrentBalance DOUBLE,
+    ModeOfPayment VARCHAR(20),
+    isPartialPayment VARCHAR(5),
+    CARD_ACCOUNT_NUMBER VARCHAR(20),
+    planType VARCHAR(20),
+    IsSettlement INT NOT NULL DEFAULT 0,
+    Status VARCHAR(20) NOT NULL DEFAULT 'Active',
+    CreatedBy VARCHAR(100),
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    CancelledBy VARCHAR(100),
+    ChannelofCancellation VARCHAR(50),
+    CancelledOn DATETIME
+);
+
+-- A plan's instalments and payments (as the class CustomerCustomOffer names their fields).
+CREATE TABLE tbl_CustomerCustomOffer (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    CustomerOfferId INT NOT NULL,
+    CubsReferenceNo VARCHAR(50),
+    DateOfTransaction DATETIME,
+    PaymentAmount DOUBLE,
+    ModeOfPayment VARCHAR(20),
+    Status VARCHAR(20),
+    StatusUpdatedDate DATETIME,
+    TransactionId VARCHAR(100),
+    user VARCHAR(100),
+    CustomerID VARCHAR(100),
+    BatchNo VARCHAR(50),
+    Status_Description VARCHAR(500),
+    isPartialPayment VARCHAR(5),
+    CARD_ACCOUNT_NUMBER VARCHAR(20),
+    ApprovalCode VARCHAR(50),
+    BTTOken VARCHAR(200),
+    Trackerid VARCHAR(100),
+    ErrorMessage TEXT,
+    KEY (CustomerOfferId)
+);
+
+-- A card payment requested of the patient, answered through its own page.
+CREATE TABLE tbl_PCIRequest (
+    RequestID VARCHAR(64) NOT NULL PRIMARY KEY,
+    DebtorNumber BIGINT NOT NULL,
+    RefGUID VARCHAR(64) NOT NULL,
+    Amount DOUBLE,
+    IsAccepted INT,
+    PaymentStatus VARCHAR(20),
+    CustomerOfferId INT,
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- The payment gateway's answer for each plan a cancellation stopped there.
+CREATE TABLE tbl_PlanGatewayCancelLog (
+    Sno INT AUTO_INCREMENT PRIMARY KEY,
+    RefGUID VARCHAR(64),
+    CustNum VARCHAR(100),
+    cancelStatus TINYINT(1),
+    PaymentMode VARCHAR(20),
+    totalRowcount INT,
+    currentRowcount INT,
+    cancelledBy VARCHAR(100),
+    ChannelofCancellation VARCHAR(50),
+    LoggedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+DELIMITER //
+
+-- Stores a plan with one scheduled instalment per period from its start date; selects its number.
+CREATE PROCEDURE sp_ManageCustomerSchedulePayment(IN CubsReferenceNo VARCHAR(50), IN DateOfTransaction VARCHAR(30),
+    IN InstallmentType VARCHAR(20), IN NoofInstallment INT, IN PaymentAmount DOUBLE, IN mode_of_payment VARCHAR(20),
+    IN isPartialPayment VARCHAR(5), IN user VARCHAR(100), IN CARD_ACCOUNT_NUMBER VARCHAR(20), IN GUID VARCHAR(64),
+    IN CurrentBalance DOUBLE)
+BEGIN
+    DECLARE offer INT DEFAULT 0;
+    INSERT INTO tbl_CustomerOffer (DebtorNumber, RefGUID, PaymentStartDate, InstallmentType, NoofInstallment, PaymentAmount,
+        CurrentBalance, ModeOfPayment, isPartialPayment, CARD_ACCOUNT_NUMBER, CreatedBy)
+    SELECT a.DebtorNumber, a.RefGUID, CAST(DateOfTransaction AS DATETIME), InstallmentType, NoofInstallment, PaymentAmount,
+        CurrentBalance, mode_of_payment, isPartialPayment, CARD_ACCOUNT_NUMBER, user
+    FROM tbl_Accounts a WHERE a.RefGUID = GUID AND a.DebtorNumber = CubsReferenceNo;
+    IF ROW_COUNT() > 0 THEN
+        SET offer = LAST_INSERT_ID();
+        INSERT INTO tbl_CustomerCustomOffer (CustomerOfferId, CubsReferenceNo, DateOfTransaction, PaymentAmount, ModeOfPayment,
+            Status, user, isPartialPayment, CARD_ACCOUNT_NUMBER)
+        WITH RECURSIVE n (i) AS (SELECT 0 UNION ALL SELECT i + 1 FROM n WHERE i + 1 < NoofInstallment)
+        SELECT offer, CubsReferenceNo,
+            CASE InstallmentType
+                WHEN 'Weekly' THEN CAST(DateOfTransaction AS DATETIME) + INTERVAL 7 * i DAY
+                WHEN 'BiWeekly' THEN CAST(DateOfTransaction AS DATETIME) + INTERVAL 14 * i DAY
+                ELSE CAST(DateOfTransaction AS DATETIME) + INTERVAL i MONTH
+            END,
+            PaymentAmount, mode_of_payment, 'Scheduled', user, isPartialPayment, CARD_ACCOUNT_NUMBER
+        FROM n;
+    END IF;
+    SELECT c.CustomerOfferId FROM tbl_CustomerOffer c WHERE c.CustomerOfferId = offer;
+END //
+
+CREATE PROCEDURE CO_GetRecurringPaymentInstallments(IN CustomerOfferID INT)
+BEGIN
+    SELECT p.Sno, p.CustomerOfferId, p.DateOfTransaction, p.PaymentAmount, p.Status, p.TransactionId, p.Status_Description, p.ErrorMessage
+    FROM tbl_CustomerCustomOffer p WHERE p.CustomerOfferId = CustomerOfferID ORDER BY p.DateOfTransaction, p.Sno;
+END //
+
+-- Records the charge result on the plan's next scheduled instalment; selects its number (0 for none).
+CREATE PROCEDURE CO_UpdatePaymentScheduleStatus(IN CustomerOfferId INT, IN PaymentAmount DOUBLE, IN Status VARCHAR(20),
+    IN BTToken VARCHAR(200), IN statusDesc VARCHAR(500), IN TransactionId VARCHAR(100), IN CustomerID VARCHAR(100),
+    IN ApprovalCode VARCHAR(50), IN BatchNo VARCHAR(50), IN CARD_ACCOUNT_NUMBER VARCHAR(20))
+BEGIN
+    DECLARE due INT DEFAULT 0;
+    SELECT p.Sno INTO due FROM tbl_CustomerCustomOffer p
+    WHERE p.CustomerOfferId = CustomerOfferId AND p.Status = 'Scheduled' ORDER BY p.DateOfTransaction, p.Sno LIMIT 1;
+    UPDATE tbl_CustomerCustomOffer p
+    SET p.PaymentAmount = PaymentAmount, p.Status = Status, p.StatusUpdatedDate = NOW(), p.BTTOken = BTToken,
+        p.Status_Description = statusDesc, p.TransactionId = TransactionId, p.CustomerID = CustomerID,
+        p.ApprovalCode = ApprovalCode, p.BatchNo = BatchNo, p.CARD_ACCOUNT_NUMBER = CARD_ACCOUNT_NUMBER
+    WHERE p.Sno = due;
+    SELECT due AS Sno;
+END //
+
+-- Marks the plan's next scheduled instalment as failed, with the error.
+CREATE PROCEDURE UpdateFailedScheduleTransaction(IN CustomerOfferID INT, IN ErrorMessage TEXT)
+BEGIN
+    UPDATE tbl_CustomerCustomOffer p SET p.Status = 'Failed', p.StatusUpdatedDate = NOW(), p.ErrorMessage = ErrorMessage
+    WHERE p.CustomerOfferId = CustomerOfferID AND p.Status = 'Scheduled'
+    ORDER BY p.DateOfTransaction, p.Sno LIMIT 1;
+END //
+
+-- Clears the plan's partial-payment flag.
+CREATE PROCEDURE sp_Update_PartialPaymentFlag(IN CustomerOfferId INT)
+BEGIN
+    UPDATE tbl_CustomerOffer c SET c.isPartialPayment = 'N' WHERE c.CustomerOfferId = CustomerOfferId;
+END //
+
+-- Queues an email about the plan's transaction to the account, with the given template.
+CREATE PROCEDURE sp_GetCustomerOffer_Transaction(IN CustomerOfferId INT, IN TemplateID VARCHAR(100))
+BEGIN
+    INSERT INTO tbl_PreSendEmailQueue (cubs_ref_no, caseno, to_emailid, RPFullName, template_name, email_source, FileAttachmentFlag)
+    SELECT a.RefGUID, c.CustomerOfferId, a.EmailID, CONCAT_WS(' ', a.RPNameFirst, a.RPNameLast), TemplateID, 'CustomerOfferTransaction', 'N'
+    FROM tbl_CustomerOffer c JOIN tbl_Accounts a ON a.DebtorNumber = c.DebtorNumber
+    WHERE c.CustomerOfferId = CustomerOfferId;
+END //
+
+-- The account's plans, then the account.
+CREATE PROCEDURE sp_getPlanAndAccountDetails(IN DebtorNumber VARCHAR(50), IN ClientCode VARCHAR(20), IN SourceSystem INT)
+BEGIN
+    SELECT c.* FROM tbl_CustomerOffer c JOIN tbl_Accounts a ON a.DebtorNumber = c.DebtorNumber
+    WHERE a.DebtorNumber = DebtorNumber AND a.ClientCode = ClientCode AND a.SourceSystem = SourceSystem
+    ORDER BY c.CustomerOfferId;
+    SELECT a.DebtorNumber, a.RefGUID, a.ClientCode, a.SourceSystem, a.CurrentBalance, a.RPNameFirst, a.RPNameLast
+    FROM tbl_Accounts a WHERE a.DebtorNumber = DebtorNumber AND a.ClientCode = ClientCode AND a.SourceSystem = SourceSystem;
+END //
+
+CREATE PROCEDURE sp_Get_Patient_PaymentDetails(IN RefGUID VARCHAR(64))
+BEGIN
+    SELECT p.Sno, p.CustomerOfferId, c.planType, p.DateOfTransaction, p.PaymentAmount, p.ModeOfPayment, p.Status, p.TransactionId
+    FROM tbl_CustomerCustomOffer p JOIN tbl_CustomerOffer c ON c.CustomerOfferId = p.CustomerOfferId
+    WHERE c.RefGUID = RefGUID ORDER BY p.DateOfTransaction, p.Sno;
+END //
+
+-- Stores a completed payment on the plan it names, or on a new plan when that is 0 (completed by
+-- this payment unless it has more instalments); selects the plan's number.
+CREATE PROCEDURE usp_CompletePayment(IN CustomerOfferId INT, IN CubsReferenceNo VARCHAR(50), IN DateOfTransaction VARCHAR(30),
+    IN PaymentAmount DOUBLE, IN mode_of_payment VARCHAR(20), IN Status VARCHAR(20), IN TransactionId VARCHAR(100),
+    IN ApprovalCode VARCHAR(50), IN CustomerID VARCHAR(100), IN Status_Description VARCHAR(500), IN isPartialPayment VARCHAR(5),
+    IN user VARCHAR(100), IN CARD_ACCOUNT_NUMBER VARCHAR(20), IN Trackerid VARCHAR(100), IN GUID VARCHAR(64),
+    IN planType VARCHAR(20), IN issettlement INT, IN InstallmentType VARCHAR(20), IN NoofInstallment INT, IN CurrentBalance DOUBLE)
+BEGIN
+    DECLARE offer INT DEFAULT 0;
+    SELECT c.CustomerOfferId INTO offer FROM tbl_CustomerOffer c
+    WHERE c.CustomerOfferId = CustomerOfferId AND c.RefGUID = GUID AND c.DebtorNumber = CubsReferenceNo;
+    IF offer = 0 THEN
+        INSERT INTO tbl_CustomerOffer (DebtorNumber, RefGUID, PaymentStartDate, InstallmentType, NoofInstallment, PaymentAmount,
+            CurrentBalance, ModeOfPayment, isPartialPayment, CARD_ACCOUNT_NUMBER, planType, IsSettlement, Status, CreatedBy)
+        SELECT a.DebtorNumber, a.RefGUID, CAST(DateOfTransaction AS DATETIME), InstallmentType, IFNULL(NoofInstallment, 1), PaymentAmount,
+            IFNULL(CurrentBalance, a.CurrentBalance), mode_of_payment, isPartialPayment, CARD_ACCOUNT_NUMBER, planType, IFNULL(issettlement, 0),
+            IF(IFNULL(NoofInstallment, 1) > 1, 'Active', 'Completed'), user
+        FROM tbl_Accounts a WHERE a.RefGUID = GUID AND a.DebtorNumber = CubsReferenceNo;
+        SET offer = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), 0);
+    END IF;
+    INSERT INTO tbl_CustomerCustomOffer (CustomerOfferId, CubsReferenceNo, DateOfTransaction, PaymentAmount, ModeOfPayment, Status,
+        StatusUpdatedDate, TransactionId, user, CustomerID, Status_Description, isPartialPayment, CARD_ACCOUNT_NUMBER, ApprovalCode, Trackerid)
+    SELECT offer, CubsReferenceNo, CAST(DateOfTransaction AS DATETIME), PaymentAmount, mode_of_payment, Status,
+        NOW(), TransactionId, user, CustomerID, Status_Description, isPartialPayment, CARD_ACCOUNT_NUMBER, ApprovalCode, Trackerid
+    FROM DUAL WHERE offer > 0;
+    SELECT c.CustomerOfferId FROM tbl_CustomerOffer c WHERE c.CustomerOfferId = offer;
+END //
+
+CREATE PROCEDURE CO_ManageCustomerCompletePayment_V1_Patient(IN CustomerOfferId INT, IN CubsReferenceNo VARCHAR(50),
+    IN DateOfTransaction VARCHAR(30), IN PaymentAmount DOUBLE, IN mode_of_payment VARCHAR(20), IN Status VARCHAR(20),
+    IN StatusUpdatedDate DATETIME, IN TransactionId VARCHAR(100), IN ApprovalCode VARCHAR(50), IN CustomerID VARCHAR(100),
+    IN Status_Description VARCHAR(500), IN isPartialPayment VARCHAR(5), IN user VARCHAR(100), IN CARD_ACCOUNT_NUMBER VARCHAR(20),
+    IN Trackerid VARCHAR(100), IN GUID VARCHAR(64), IN planType VARCHAR(20))
+BEGIN
+    CALL usp_CompletePayment(CustomerOfferId, CubsReferenceNo, DateOfTransaction, PaymentAmount, mode_of_payment, Status,
+        TransactionId, ApprovalCode, CustomerID, Status_Description, isPartialPayment, user, CARD_ACCOUNT_NUMBER, Trackerid, GUID,
+        planType, 0, NULL, NULL, NULL);
+END //
+
+CREATE PROCEDURE CO_ManageCustomerCompletePayment_IVR_Settlement(IN CustomerOfferId INT, IN CubsReferenceNo VARCHAR(50),
+    IN DateOfTransaction VARCHAR(30), IN PaymentAmount DOUBLE, IN mode_of_payment VARCHAR(20), IN Status VARCHAR(20),
+    IN StatusUpdatedDate DATETIME, IN TransactionId VARCHAR(100), IN ApprovalCode VARCHAR(50), IN CustomerID VARCHAR(100),
+    IN Status_Description VARCHAR(500), IN isPartialPayment VARCHAR(5), IN user VARCHAR(100), IN CARD_ACCOUNT_NUMBER VARCHAR(20),
+    IN Trackerid VARCHAR(100), IN GUID VARCHAR(64), IN issettlement INT, IN planType VARCHAR(20))
+BEGIN
+    CALL usp_CompletePayment(CustomerOfferId, CubsReferenceNo, DateOfTransaction, PaymentAmount, mode_of_payment, Status,
+        TransactionId, ApprovalCode, CustomerID, Status_Description, isPartialPayment, user, CARD_ACCOUNT_NUMBER, Trackerid, GUID,
+        planType, issettlement, NULL, NULL, NULL);
+END //
+
+CREATE PROCEDURE sp_GetPCIRequestDetails(IN RequestID VARCHAR(64))
+BEGIN
+    SELECT r.* FROM tbl_PCIRequest r WHERE r.RequestID = RequestID;
+END //
+
+CREATE PROCEDURE sp_UpdatePCITnCAndPayAuth(IN RequestID VARCHAR(64), IN IsAccepted INT)
+BEGIN
+    UPDATE tbl_PCIRequest r SET r.IsAccepted = IsAccepted WHERE r.RequestID = RequestID;
+END //
+
+CREATE PROCEDURE CO_ManageCustomerCompletePayment_PCI(IN CubsReferenceNo VARCHAR(50), IN DateOfTransaction VARCHAR(30),
+    IN InstallmentType VARCHAR(20), IN NoofInstallment INT, IN PaymentAmount DOUBLE, IN mode_of_payment VARCHAR(20),
+    IN TransactionId VARCHAR(100), IN ApprovalCode VARCHAR(50), IN Status_Description VARCHAR(500), IN isPartialPayment VARCHAR(5),
+    IN user VARCHAR(100), IN CARD_ACCOUNT_NUMBER VARCHAR(20), IN GUID VARCHAR(64), IN CurrentBalance DOUBLE)
+BEGIN
+    CALL usp_CompletePayment(0, CubsReferenceNo, DateOfTransaction, PaymentAmount, mode_of_payment, 'Completed',
+        TransactionId, ApprovalCode, NULL, Status_Description, isPartialPayment, user, CARD_ACCOUNT_NUMBER, NULL, GUID,
+        'PCI', 0, InstallmentType, NoofInstallment, CurrentBalance);
+END //
+
+CREATE PROCEDURE sp_UpdatePCIStatus(IN RequestID VARCHAR(64), IN PaymentStatus VARCHAR(20), IN CustomerOfferId INT)
+BEGIN
+    UPDATE tbl_PCIRequest r SET r.PaymentStatus = PaymentStatus, r.CustomerOfferId = CustomerOfferId WHERE r.RequestID = RequestID;
+END //
+
+-- Returns the account's active plans, then cancels them.
+CREATE PROCEDURE sp_Update_ManagePlan_On_CancelPlan(IN CancelledBy VARCHAR(100), IN ChannelofCancellation VARCHAR(50), IN pUserID VARCHAR(64))
+BEGIN
+    SELECT c.CustomerOfferId, c.DebtorNumber, c.ModeOfPayment, c.PaymentAmount, c.NoofInstallment, c.CARD_ACCOUNT_NUMBER
+    FROM tbl_CustomerOffer c WHERE c.RefGUID = pUserID AND c.Status = 'Active' ORDER BY c.CustomerOfferId;
+    UPDATE tbl_CustomerOffer c
+    SET c.Status = 'Cancelled', c.CancelledBy = CancelledBy, c.ChannelofCancellation = ChannelofCancellation, c.CancelledOn = NOW()
+    WHERE c.RefGUID = pUserID AND c.Status = 'Active';
+END //
+
+CREATE PROCEDURE sp_Update_ManagePlan_PaymentGatewayCancelStatus(IN pUserID VARCHAR(64), IN CustNum VARCHAR(100),
+    IN cancelStatus TINYINT(1), IN PaymentMode VARCHAR(20), IN totalRowcount INT, IN currentRowcount INT,
+    IN cancelledBy VARCHAR(100), IN ChannelofCancellation VARCHAR(50))
+BEGIN
+    INSERT INTO tbl_PlanGatewayCancelLog (RefGUID, CustNum, cancelStatus, PaymentMode, totalRowcount, currentRowcount, cancelledBy, ChannelofCancellation)
+    VALUES (pUserID, CustNum, cancelStatus, PaymentMode, totalRowcount, currentRowcount, cancelledBy, ChannelofCancellation);
+END //
+
+-- The reference of a payment the account made today.
+CREATE PROCEDURE sp_CheckSameDayTransExists(IN strUserGUID VARCHAR(64))
+BEGIN
+    SELECT p.TransactionId FROM tbl_CustomerCustomOffer p JOIN tbl_CustomerOffer c ON c.CustomerOfferId = p.CustomerOfferId
+    WHERE c.RefGUID = strUserGUID AND p.TransactionId IS NOT NULL AND DATE(p.DateOfTransaction) = CURDATE()
+    ORDER BY p.Sno;
+END //
+
+-- The account's payment transactions.
+CREATE PROCEDURE sp_Get_ManagePlan_ALL_TransHistoryData(IN pUserID VARCHAR(64))
+BEGIN
+    SELECT p.Sno, p.CustomerOfferId, p.DateOfTransaction, p.PaymentAmount, p.ModeOfPayment, p.Status, p.TransactionId,
+        p.ApprovalCode, p.CARD_ACCOUNT_NUMBER
+    FROM tbl_CustomerCustomOffer p JOIN tbl_CustomerOffer c ON c.CustomerOfferId = p.CustomerOfferId
+    WHERE c.RefGUID = pUserID AND p.TransactionId IS NOT NULL ORDER BY p.DateOfTransaction, p.Sno;
+END //
+
+CREATE PROCEDURE Sp_GetPaymentDetails_SSp(IN sno INT)
+BEGIN
+    SELECT p.Sno, p.CustomerOfferId, c.DebtorNumber, a.RPNameFirst, a.RPNameLast, p.DateOfTransaction, p.PaymentAmount,
+        p.ModeOfPayment, p.Status, p.TransactionId, p.ApprovalCode, p.CARD_ACCOUNT_NUMBER
+    FROM tbl_CustomerCustomOffer p JOIN tbl_CustomerOffer c ON c.CustomerOfferId = p.CustomerOfferId
+    JOIN tbl_Accounts a ON a.DebtorNumber = c.DebtorNumber
+    WHERE p.Sno = sno;
+END //
+
+-- Queues a receipt email for payment sno to the account's address; @result is the queued row's number.
+CREATE PROCEDURE SP_Insert_AutoSendEmailQueue_ForPayAcknoledgement_Emailsent(IN Refguid VARCHAR(64), IN caseno VARCHAR(50),
+    IN from_emailid VARCHAR(200), IN from_name VARCHAR(200), IN Body_Format TEXT, IN From_CsaID VARCHAR(50),
+    IN FileAttachmentFlag VARCHAR(1), IN agent_dept VARCHAR(50), IN template_name VARCHAR(100), IN email_source VARCHAR(50),
+    IN RPFullName VARCHAR(300), IN sno INT, IN type VARCHAR(20), OUT result VARCHAR(20))
+BEGIN
+    INSERT INTO tbl_PreSendEmailQueue (cubs_ref_no, caseno, from_emailid, from_name, to_emailid, RPFullName, Body_Format,
+        From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source, ReceiptSno, ReceiptType)
+    SELECT Refguid, caseno, from_emailid, from_name, a.EmailID, RPFullName, Body_Format,
+        From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source, sno, type
+    FROM tbl_Accounts a WHERE a.RefGUID = Refguid;
+    SET result = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), NULL);
 END //
 
 DELIMITER ;

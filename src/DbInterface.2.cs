@@ -3086,7 +3086,7 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// Always returns 0; retval is never assigned from the command.
+        /// Returns the rows affected by recording the failure, or 0 on failure.
         /// </summary>
         public static int UpdateFailedScheduleTransaction(int CustomerOfferID, string ErrorMessage, long logsno, string connstr)
         {
@@ -3103,7 +3103,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@ErrorMessage", ErrorMessage);
                     try
                     {
-                        cmd.ExecuteNonQuery();
+                        retval = cmd.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
