@@ -32,6 +32,12 @@ CREATE TABLE tbl_Accounts (
     OptOutHome TINYINT(1) NOT NULL DEFAULT 0,
     OptOutWork TINYINT(1) NOT NULL DEFAULT 0,
     OptOutMobile TINYINT(1) NOT NULL DEFAULT 0,
+    BTCustomerID VARCHAR(100),
+    BTToken VARCHAR(200),
+    CardLastFour VARCHAR(4),
+    CardType VARCHAR(30),
+    ACHCustomerID VARCHAR(100),
+    ACHToken VARCHAR(200),
     ShortenURL VARCHAR(500),
     PacketNumber VARCHAR(20),
     KEY (RefGUID)
@@ -1455,6 +1461,133 @@ BEGIN
         From_CsaID, FileAttachmentFlag, agent_dept, template_name, email_source, sno, type
     FROM tbl_Accounts a WHERE a.RefGUID = Refguid;
     SET result = IF(ROW_COUNT() > 0, LAST_INSERT_ID(), NULL);
+END //
+
+DELIMITER ;
+
+-- ---------------------------------------------------------------------------------------------
+-- Payment tokens, the IVR payment log and payment-gateway settings
+-- ---------------------------------------------------------------------------------------------
+-- Payment attempts taken through the IVR, with the final response or error.
+CREATE TABLE tbl_LiveVoxAPILog (
+    sno BIGINT AUTO_INCREMENT PRIMARY KEY,
+    CardLast4 VARCHAR(4),
+    Amount DOUBLE,
+    ZipCode VARCHAR(10),
+    Client VARCHAR(20),
+    System INT,
+    Debtor INT,
+    PaymentType VARCHAR(20),
+    Status VARCHAR(20),
+    Response LONGTEXT,
+    CustomerOfferID INT,
+    ErrorMessage TEXT,
+    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
+-- A payment gateway's endpoints and credentials for each mode (LIVE, UAT) and vendor.
+CREATE TABLE tbl_ApiDetails (
+    Mode VARCHAR(10) NOT NULL,
+    VendorName VARCHAR(50) NOT NULL,
+    ApiPayment VARCHAR(500),
+    ApiVaultToken VARCHAR(500),
+    ApiWallet VARCHAR(500),
+    ApiToken VARCHAR(500),
+    sClientID VARCHAR(200),
+    sclientsecret VARCHAR(200),
+    PRIMARY KEY (Mode, VendorName)
+);
+
+-- A client's gateway client ID and type for each mode.
+CREATE TABLE tbl_ClientPaymentSettings (
+    ClientCode VARCHAR(20) NOT NULL,
+    Mode VARCHAR(10) NOT NULL,
+    ClientId VARCHAR(100),
+    ClientType VARCHAR(50),
+    PRIMARY KEY (ClientCode, Mode)
+);
+
+CREATE TABLE tbl_EasyPayConfiguration (
+    ClientCode VARCHAR(20) NOT NULL PRIMARY KEY,
+    MerchantID VARCHAR(100),
+    ApiUrl VARCHAR(500),
+    IsEnabled TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE tbl_PaymentGatewayCredentials (
+    ClientCode VARCHAR(20) NOT NULL PRIMARY KEY,
+    GatewayName VARCHAR(50),
+    MerchantKey VARCHAR(200),
+    MerchantSecret VARCHAR(200)
+);
+
+DELIMITER //
+
+CREATE PROCEDURE sp_UpdateTokenDetail(IN BTCustomerID VARCHAR(100), IN BTToken VARCHAR(200), IN Debtor VARCHAR(50),
+    IN Clientcode VARCHAR(20), IN CardLastFour VARCHAR(4), IN sourcesystem INT, IN CardType VARCHAR(30))
+BEGIN
+    UPDATE tbl_Accounts a SET a.BTCustomerID = BTCustomerID, a.BTToken = BTToken, a.CardLastFour = CardLastFour, a.CardType = CardType
+    WHERE a.DebtorNumber = Debtor AND a.ClientCode = Clientcode AND a.SourceSystem = sourcesystem;
+END //
+
+CREATE PROCEDURE sp_UpdateACHTokenDetail(IN BTCustomerID VARCHAR(100), IN BTToken VARCHAR(200), IN Debtor VARCHAR(50),
+    IN Clientcode VARCHAR(20), IN sourcesystem INT)
+BEGIN
+    UPDATE tbl_Accounts a SET a.ACHCustomerID = BTCustomerID, a.ACHToken = BTToken
+    WHERE a.DebtorNumber = Debtor AND a.ClientCode = Clientcode AND a.SourceSystem = sourcesystem;
+END //
+
+CREATE PROCEDURE sp_Insert_LiveVoxAPILog_Payment(IN CardLast4 VARCHAR(4), IN Amount DOUBLE, IN ZipCode VARCHAR(10), IN Client VARCHAR(20),
+    IN System INT, IN Debtor INT, IN PaymentType VARCHAR(20), OUT sno BIGINT)
+BEGIN
+    INSERT INTO tbl_LiveVoxAPILog (CardLast4, Amount, ZipCode, Client, System, Debtor, PaymentType)
+    VALUES (CardLast4, Amount, ZipCode, Client, System, Debtor, PaymentType);
+    SET sno = LAST_INSERT_ID();
+END //
+
+-- The latest earlier attempt with the same card, amount, client and debtor, or 0.
+CREATE PROCEDURE sp_GetDuplicate_LiveVoxAPILog_Payment(IN CardLast4 VARCHAR(4), IN Amount DOUBLE, IN Client VARCHAR(20), IN Debtor INT, OUT sno BIGINT)
+BEGIN
+    SET sno = IFNULL((SELECT MAX(l.sno) FROM tbl_LiveVoxAPILog l
+        WHERE l.CardLast4 = CardLast4 AND l.Amount = Amount AND l.Client = Client AND l.Debtor = Debtor), 0);
+END //
+
+CREATE PROCEDURE sp_Update_Response_LiveVoxAPILog(IN sno BIGINT, IN Status VARCHAR(20), IN Response LONGTEXT, IN CustomerOfferID INT)
+BEGIN
+    UPDATE tbl_LiveVoxAPILog l SET l.Status = Status, l.Response = Response, l.CustomerOfferID = CustomerOfferID WHERE l.sno = sno;
+END //
+
+CREATE PROCEDURE sp_Update_Error_LiveVoxAPILog(IN sno BIGINT, IN ErrorMessage TEXT)
+BEGIN
+    UPDATE tbl_LiveVoxAPILog l SET l.ErrorMessage = ErrorMessage WHERE l.sno = sno;
+END //
+
+CREATE PROCEDURE sp_ApiDetails(IN Mode VARCHAR(10), IN VendorName VARCHAR(50))
+BEGIN
+    SELECT d.ApiPayment, d.ApiVaultToken, d.ApiWallet, d.ApiToken, d.sClientID, d.sclientsecret
+    FROM tbl_ApiDetails d WHERE d.Mode = Mode AND d.VendorName = VendorName;
+END //
+
+CREATE PROCEDURE sp_GetClientCode(IN accno VARCHAR(50))
+BEGIN
+    SELECT a.ClientCode FROM tbl_Accounts a WHERE a.DebtorNumber = accno;
+END //
+
+CREATE PROCEDURE sp_GetClientIdDetails(IN clientcode VARCHAR(20), IN mode VARCHAR(10))
+BEGIN
+    SELECT s.ClientId, s.ClientType FROM tbl_ClientPaymentSettings s WHERE s.ClientCode = clientcode AND s.Mode = mode;
+END //
+
+CREATE PROCEDURE sp_GetEasyPayConfiguration(IN Refguid VARCHAR(64))
+BEGIN
+    SELECT e.ClientCode, e.MerchantID, e.ApiUrl, e.IsEnabled
+    FROM tbl_EasyPayConfiguration e JOIN tbl_Accounts a ON a.ClientCode = e.ClientCode WHERE a.RefGUID = Refguid;
+END //
+
+-- A client's gateway credentials; the caller sends the client code as @Refguid.
+CREATE PROCEDURE sp_Get_PaymentGatewayCredentials(IN Refguid VARCHAR(64))
+BEGIN
+    SELECT g.ClientCode, g.GatewayName, g.MerchantKey, g.MerchantSecret FROM tbl_PaymentGatewayCredentials g WHERE g.ClientCode = Refguid;
 END //
 
 DELIMITER ;
