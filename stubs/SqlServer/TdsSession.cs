@@ -191,7 +191,13 @@ namespace SqlServerStandIn
             string database = Encoding.Unicode.GetString(login, BitConverter.ToUInt16(login, 68), BitConverter.ToUInt16(login, 70) * 2);
             try
             {
-                db = new MySqlConnection(mariaDbSettings + ";Database=" + database + ";AllowUserVariables=true;GuidFormat=None;AllowZeroDateTime=false;ConvertZeroDateTime=true");
+                MySqlConnectionStringBuilder settings = new MySqlConnectionStringBuilder(mariaDbSettings)
+                {
+                    Database = database,
+                    AllowUserVariables = true,
+                    GuidFormat = MySqlGuidFormat.None
+                };
+                db = new MySqlConnection(settings.ConnectionString);
                 db.Open();
             }
             catch (MySqlException ex)

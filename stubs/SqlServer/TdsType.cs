@@ -12,7 +12,7 @@ namespace SqlServerStandIn
     /// </summary>
     internal sealed class TdsType
     {
-        public const byte Int4 = 0x38, IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTimeN = 0x6F, DecimalN = 0x6A;
+        public const byte IntN = 0x26, BitN = 0x68, FltN = 0x6D, DateTimeN = 0x6F, DecimalN = 0x6A;
         public const byte NVarChar = 0xE7, BigVarChar = 0xA7, BigVarBinary = 0xA5;
         public const int MaxMarker = 0xFFFF;
         private const ulong PlpNull = ulong.MaxValue;
