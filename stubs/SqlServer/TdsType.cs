@@ -55,11 +55,6 @@ namespace SqlServerStandIn
             return code == 0xE7 || code == 0xEF || code == 0x63;
         }
 
-        private static bool IsCharacter(byte code)
-        {
-            return HasCollation(code);
-        }
-
         /// <summary>
         /// The length of a fixed-length type, or -1 for a type whose values carry their length.
         /// </summary>
@@ -221,7 +216,7 @@ namespace SqlServerStandIn
 
         private object Decode(byte[] data)
         {
-            if (IsCharacter(Code))
+            if (HasCollation(Code))
             {
                 return IsUnicode(Code) ? Encoding.Unicode.GetString(data) : Encoding.Latin1.GetString(data);
             }
@@ -317,9 +312,9 @@ namespace SqlServerStandIn
         public void WriteValue(BinaryWriter w, object value)
         {
             bool isNull = value == null || value is DBNull;
-            if (IsCharacter(Code) || Code == BigVarBinary || Code == 0xAD)
+            if (HasCollation(Code) || Code == BigVarBinary || Code == 0xAD)
             {
-                byte[] data = isNull ? null : value is byte[] bytes && !IsCharacter(Code) ? bytes : Text(value);
+                byte[] data = isNull ? null : value is byte[] bytes && !HasCollation(Code) ? bytes : Text(value);
                 if (IsPlp)
                 {
                     if (data == null)
@@ -395,7 +390,7 @@ namespace SqlServerStandIn
             string text = value is DateTime when ? when.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture)
                 : value is byte[] bytes ? Encoding.UTF8.GetString(bytes)
                 : Convert.ToString(value, CultureInfo.InvariantCulture);
-            return IsCharacter(Code) && !IsUnicode(Code) ? Encoding.Latin1.GetBytes(text) : IsCharacter(Code) ? Encoding.Unicode.GetBytes(text) : Encoding.UTF8.GetBytes(text);
+            return HasCollation(Code) && !IsUnicode(Code) ? Encoding.Latin1.GetBytes(text) : HasCollation(Code) ? Encoding.Unicode.GetBytes(text) : Encoding.UTF8.GetBytes(text);
         }
     }
 }
