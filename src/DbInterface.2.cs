@@ -953,14 +953,13 @@ namespace DBInterface
             getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
             // Expects Get_EmailIDMobileNo to return two result sets: email first, mobile second.
-            // If that call failed and returned an empty DataSet, Tables[0] throws here, and the
-            // exception is not caught in this method.
-            if (getEmailMobile.Tables[0].Rows.Count > 0)
+            // If that call failed and returned fewer, the missing ones count as no email or mobile.
+            if (getEmailMobile.Tables.Count > 0 && getEmailMobile.Tables[0].Rows.Count > 0)
             {
                 To_Email = getEmailMobile.Tables[0].Rows[0]["EmailID"].ToString();
             }
 
-            if (getEmailMobile.Tables[1].Rows.Count > 0)
+            if (getEmailMobile.Tables.Count > 1 && getEmailMobile.Tables[1].Rows.Count > 0)
             {
                 smsSent = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
             }
@@ -2096,14 +2095,14 @@ namespace DBInterface
 
             getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
-            // Relies on Get_EmailIDMobileNo returning two result sets; an empty DataSet throws
-            // here, uncaught.
-            if (getEmailMobile.Tables[0].Rows.Count > 0)
+            // Relies on Get_EmailIDMobileNo returning two result sets; a missing one counts as no
+            // email or mobile.
+            if (getEmailMobile.Tables.Count > 0 && getEmailMobile.Tables[0].Rows.Count > 0)
             {
                 To_Email = getEmailMobile.Tables[0].Rows[0]["EmailID"].ToString();
             }
 
-            if (getEmailMobile.Tables[1].Rows.Count > 0)
+            if (getEmailMobile.Tables.Count > 1 && getEmailMobile.Tables[1].Rows.Count > 0)
             {
                 smsSent = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
             }
@@ -4076,8 +4075,7 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// Returns the client ID and secret for "LIVE" or "UAT", or "" for both. Failures here are
-        /// swallowed without any log entry, so an empty result gives no trace of why.
+        /// Returns the client ID and secret for "LIVE" or "UAT", or "" for both. Failures are logged.
         /// </summary>
         public static void GetMerchantCredentials(string Mode, string VendorName, string connstr, string UserGUID, long sno, out string sClientID, out string sClientSecret)
         {
@@ -4114,8 +4112,10 @@ namespace DBInterface
  
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Log_Error(ex.Message, ex.StackTrace, "LiveVox API", GetIPAddress(), "", GetBrowserDetails(), connstr);
+                            Update_Error_LiveVoxAPILog(sno, "Exception: " + ex.Message + ", Context: sp_ApiDetails", connstr);
                         }
                     }
                 }
