@@ -301,7 +301,6 @@ namespace DBInterface
             // Strips every non-digit character. For example, "(212) 555-0100" becomes
             // "2125550100".
             var numericCharacters = string.Join("", strTo_MobileNo.ToString().ToCharArray().Where(Char.IsDigit));
-            string value = numericCharacters;
 
             string pattern = @"^\d{10}$";
 
@@ -846,7 +845,6 @@ namespace DBInterface
         /// </summary>
         public static int RaiseSR_for_Custom_Offer_Request(CustomerRequest obj, string connstr)
         {
-            DataTable dt = new DataTable();
             int retval = 0;
             OpenConnection(connstr);
 
@@ -945,12 +943,9 @@ namespace DBInterface
         public static void SendSMSEmailAcknowledgment(string CustomerID, string UserGUID, string strEmailTemplateID, string strSMSTemplateID
                                                         , string strNotes_Email, string strNotes_Text, long longsno, string connstr, string strOriginator = "")
         {
-            string emailsReplied = string.Empty;
             string smsSent = string.Empty;
             string To_Email = string.Empty;
-            DataSet getEmailMobile = new DataSet();
-
-            getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
+            DataSet getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
             // Expects Get_EmailIDMobileNo to return two result sets: email first, mobile second.
             // If that call failed and returned fewer, the missing ones count as no email or mobile.
@@ -969,7 +964,7 @@ namespace DBInterface
             {
                 string strRPFullName = DisplayPatientFullName(UserGUID, longsno, connstr);
                 // The recipient address is passed both as from_emailid and as strEmailID.
-                string marge = SendAcknowledgment(To_Email, "Fromname", UserGUID, "", "HTML", "", "", strEmailTemplateID, "Acknowledgement - System", To_Email, strRPFullName, longsno, connstr);
+                SendAcknowledgment(To_Email, "Fromname", UserGUID, "", "HTML", "", "", strEmailTemplateID, "Acknowledgement - System", To_Email, strRPFullName, longsno, connstr);
             }
 
             if (smsSent != "")
@@ -1984,7 +1979,6 @@ namespace DBInterface
         public static int CloseCase(int Caseno, string Remarks, string Fromcsaid, string Fromdept, string function, string tocsaid, string connstr)
         {
             int result = 0;
-            DataSet dt = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -2091,9 +2085,7 @@ namespace DBInterface
 
             string smsSent = string.Empty;
             string To_Email = string.Empty;
-            DataSet getEmailMobile = new DataSet();
-
-            getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
+            DataSet getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
             // Relies on Get_EmailIDMobileNo returning two result sets; a missing one counts as no
             // email or mobile.
@@ -2147,8 +2139,6 @@ namespace DBInterface
                     objParam.Direction = ParameterDirection.Output;
                     using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                     {
-                        DataSet ds = new DataSet();
-
                         try
                         {
                             merge = cmd.ExecuteNonQuery();
@@ -3683,8 +3673,7 @@ namespace DBInterface
             string RPNameMiddle = string.Empty;
             string DLEntityRPFullName = string.Empty;
 
-            DataTable dt = new DataTable();
-            dt = getRPNameOfpatient(strCubsRefNo, logsno, connstr);
+            DataTable dt = getRPNameOfpatient(strCubsRefNo, logsno, connstr);
 
             if (dt.Rows.Count > 0)
             {
@@ -3804,7 +3793,6 @@ namespace DBInterface
                 using (SqlCommand cmd = new SqlCommand("SP_Insert_AutoSendSMSQueue", conn))
                 {
                     var numericCharacters = string.Join("", strTo_MobileNo.ToString().ToCharArray().Where(Char.IsDigit));
-                    string value = numericCharacters;
 
                     string pattern = @"^\d{10}$";
 
@@ -4128,7 +4116,6 @@ namespace DBInterface
         public static void Write2Log(string TrackingID, string UserGuid, string LandingPage, string ActionTaken, string Remark, string connstr, string LinkClicked, string CustomerOfferID = "-999")
         {
             OpenConnection(connstr);
-            DataTable dt = new DataTable();
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 if (conn.State != System.Data.ConnectionState.Open)
@@ -4412,8 +4399,6 @@ namespace DBInterface
         }
 
         #endregion
-
-        private static SqlConnection conn = new SqlConnection();
     }
 
 }
