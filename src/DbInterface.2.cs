@@ -300,7 +300,7 @@ namespace DBInterface
         {
             // Strips every non-digit character. For example, "(212) 555-0100" becomes
             // "2125550100".
-            var numericCharacters = string.Join("", strTo_MobileNo.ToString().ToCharArray().Where(Char.IsDigit));
+            var numericCharacters = string.Join("", strTo_MobileNo.ToCharArray().Where(Char.IsDigit));
 
             string pattern = @"^\d{10}$";
 
@@ -1182,7 +1182,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@FileData", FileData);
                     // DateTime.MinValue is the marker for "no injury date" and is stored as SQL
                     // NULL. It also lies outside the range of the SQL datetime type.
-                    cmd.Parameters.AddWithValue("@injuryDate", dtInjurydate != DateTime.MinValue ? dtInjurydate : (object)DBNull.Value);
+                    cmd.Parameters.AddWithValue("@injuryDate", dtInjurydate != DateTime.MinValue ? dtInjurydate : DBNull.Value);
                     cmd.Parameters.AddWithValue("@Employer", strEmployer ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@EmployerPhNo", strEmpPhNo ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@FileName", strFileName ?? (object)DBNull.Value);
@@ -1439,7 +1439,7 @@ namespace DBInterface
                     // DateTime.MinValue stands for "no date" and is sent as NULL.
                     cmd.Parameters.AddWithValue("@DisputedDate",
                                   MissingDisputedate != DateTime.MinValue ?
-                                  (object)MissingDisputedate : (object)DBNull.Value);
+                                  MissingDisputedate : DBNull.Value);
 
                     cmd.Parameters.AddWithValue("@DisputedAmnt", strDisputeMissingAmnt);
                     cmd.Parameters.AddWithValue("@Remark", strRemark ?? (object)DBNull.Value);
@@ -1483,7 +1483,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@TrackingID", strTrackingID);
                     cmd.Parameters.AddWithValue("@MissingPaymentdate",
                                   MissingPaymentdate != DateTime.MinValue ?
-                                  (object)MissingPaymentdate : (object)DBNull.Value);
+                                  MissingPaymentdate : DBNull.Value);
 
                     cmd.Parameters.AddWithValue("@PaymentMissingAmnt", strPaymentMissingAmnt);
                     cmd.Parameters.AddWithValue("@Remark", strRemark ?? (object)DBNull.Value);
@@ -1589,7 +1589,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@TrackingID", strTrackingID);
                     cmd.Parameters.AddWithValue("@MissingAdjdate",
                                   MissingAdjustmentdate != DateTime.MinValue ?
-                                  (object)MissingAdjustmentdate : (object)DBNull.Value);
+                                  MissingAdjustmentdate : DBNull.Value);
 
                     cmd.Parameters.AddWithValue("@AdjMissingAmnt", strAdjustmentMissingAmnt);
                     cmd.Parameters.AddWithValue("@Remark", strRemark ?? (object)DBNull.Value);
@@ -1888,7 +1888,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@RPMobilePhone", strRPMobilePhone ?? (object)DBNull.Value);
                     cmd.Parameters.AddWithValue("@CallDate",
                                   strCallDate != DateTime.MinValue ?
-                                  (object)strCallDate : (object)DBNull.Value);
+                                  strCallDate : DBNull.Value);
                     cmd.Parameters.AddWithValue("@Status", strStatus ?? (object)DBNull.Value);
                     SqlParameter newId = new SqlParameter("@newID", System.Data.SqlDbType.VarChar);
                     newId.Direction = ParameterDirection.ReturnValue;
@@ -3687,7 +3687,7 @@ namespace DBInterface
                 // leaves as is: "FIRST M LAST" becomes "First M Last". The casing rules come from
                 // the current thread culture.
                 string toLower = combineName.ToLower();
-                DLEntityRPFullName = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(toLower).ToString();
+                DLEntityRPFullName = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(toLower);
             }
             return DLEntityRPFullName;
         }
@@ -3792,7 +3792,7 @@ namespace DBInterface
                     conn.Open();
                 using (SqlCommand cmd = new SqlCommand("SP_Insert_AutoSendSMSQueue", conn))
                 {
-                    var numericCharacters = string.Join("", strTo_MobileNo.ToString().ToCharArray().Where(Char.IsDigit));
+                    var numericCharacters = string.Join("", strTo_MobileNo.ToCharArray().Where(Char.IsDigit));
 
                     string pattern = @"^\d{10}$";
 
