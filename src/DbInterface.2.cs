@@ -943,7 +943,7 @@ namespace DBInterface
         public static void SendSMSEmailAcknowledgment(string CustomerID, string UserGUID, string strEmailTemplateID, string strSMSTemplateID
                                                         , string strNotes_Email, string strNotes_Text, long longsno, string connstr, string strOriginator = "")
         {
-            string smsSent = string.Empty;
+            string To_MobileNo = string.Empty;
             string To_Email = string.Empty;
             DataSet getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
@@ -956,7 +956,7 @@ namespace DBInterface
 
             if (getEmailMobile.Tables.Count > 1 && getEmailMobile.Tables[1].Rows.Count > 0)
             {
-                smsSent = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
+                To_MobileNo = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
             }
 
             // An email value of "" (no row, or a NULL cell) skips the email step.
@@ -967,9 +967,9 @@ namespace DBInterface
                 SendAcknowledgment(To_Email, "Fromname", UserGUID, "", "HTML", "", "", strEmailTemplateID, "Acknowledgement - System", To_Email, strRPFullName, longsno, connstr);
             }
 
-            if (smsSent != "")
+            if (To_MobileNo != "")
             {
-                SendSMSAcknowledgment(UserGUID, strSMSTemplateID, strOriginator, smsSent, "Text", "Acknowledgement - System", longsno, connstr);
+                SendSMSAcknowledgment(UserGUID, strSMSTemplateID, strOriginator, To_MobileNo, "Text", "Acknowledgement - System", longsno, connstr);
 
             }
 
@@ -1015,7 +1015,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet GET_DisplayBankuptcy(string strGUID, string strCubsRefID, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1031,7 +1031,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1040,7 +1040,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1081,7 +1081,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet GET_DisplayInsurence(string strGUID, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1096,7 +1096,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1105,7 +1105,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1389,7 +1389,7 @@ namespace DBInterface
 
         public static DataSet Get_PatientSummerOfChargeDesc(string GUID, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1406,7 +1406,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1415,7 +1415,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1744,7 +1744,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet Get_PatientSRDetails(string DebtorNumber, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1759,7 +1759,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1768,7 +1768,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1776,7 +1776,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet Get_Capture_AgentRemarksDetails(string caseno, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1791,7 +1791,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1800,7 +1800,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1808,7 +1808,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet Get_ContactUsData(string strGUID, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1823,7 +1823,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -1832,7 +1832,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -1942,7 +1942,7 @@ namespace DBInterface
         public static string GetCallbackCaseNum(string cubsRefNum, string connstr)
         {            
             string caseno = string.Empty;            
-            DataSet dt = new DataSet();           
+            DataSet ds = new DataSet();           
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -1957,10 +1957,10 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
-                            if (dt != null && dt.Tables.Count > 0 && dt.Tables[0].Rows.Count > 0)
+                            da.Fill(ds);
+                            if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                             {                                
-                                caseno = dt.Tables[0].Rows[0]["caseno"]?.ToString() ?? "";
+                                caseno = ds.Tables[0].Rows[0]["caseno"]?.ToString() ?? "";
                             }
                         }
                         catch (Exception ex)
@@ -2014,7 +2014,7 @@ namespace DBInterface
         /// </summary>
         public static DataSet Get_ReceiptData(string strGUID, string connstr)
         {
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -2029,7 +2029,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -2038,7 +2038,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -2081,9 +2081,9 @@ namespace DBInterface
         public static int SendEmailAcknowledgment_Receipt(string CustomerID, string UserGUID, string strEmailTemplateID, string strSMSTemplateID
                                          , string strNotes_Email, string strNotes_Text, long longsno ,string TType,int Sno, string connstr, string strOriginator = "")
         {
-            int merge = 0;
+            int result = 0;
 
-            string smsSent = string.Empty;
+            string To_MobileNo = string.Empty;
             string To_Email = string.Empty;
             DataSet getEmailMobile = Get_EmailIDMobileNo(CustomerID, UserGUID, longsno, connstr);
 
@@ -2096,15 +2096,15 @@ namespace DBInterface
 
             if (getEmailMobile.Tables.Count > 1 && getEmailMobile.Tables[1].Rows.Count > 0)
             {
-                smsSent = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
+                To_MobileNo = getEmailMobile.Tables[1].Rows[0]["MobileNum"].ToString();
             }
 
             if (To_Email != "")
             {
                 string strRPFullName = DisplayPatientFullName(UserGUID, longsno, connstr);
-                merge= SendAcknowledgmentReceipt(To_Email, "Fromname", UserGUID, "", "HTML", "", "", strEmailTemplateID, "Acknowledgement - System", To_Email, strRPFullName, longsno, connstr, Sno, TType);
+                result= SendAcknowledgmentReceipt(To_Email, "Fromname", UserGUID, "", "HTML", "", "", strEmailTemplateID, "Acknowledgement - System", To_Email, strRPFullName, longsno, connstr, Sno, TType);
             }
-            return merge;
+            return result;
         }
 
         public static int SendAcknowledgmentReceipt(string from_emailid, string from_name, string Refguid, string caseno, string Body_Format, string From_CsaID, string agent_dept
@@ -2112,7 +2112,7 @@ namespace DBInterface
                                                                         , string connstr, int Sno , string TType)
         {
             OpenConnection(connstr);
-            int merge = 0;
+            int result = 0;
 
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -2141,7 +2141,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            merge = cmd.ExecuteNonQuery();
+                            result = cmd.ExecuteNonQuery();
                         }
                         catch (Exception ex)
                         {
@@ -2153,7 +2153,7 @@ namespace DBInterface
                     }
                 }
             }
-            return merge;
+            return result;
         }
         
         /// <summary>
@@ -2256,12 +2256,12 @@ namespace DBInterface
         }
 
         /// <summary>
-        /// Returns the rows affected by the insert, not an ID, despite the variable name.
+        /// Returns the rows affected by the insert, or 0 on failure.
         /// </summary>
         public static int InsertFinanceAssistance(string strCubRefNo, decimal decHouseholdgrossincome, int intpeopleinhouseholdincludedinyourtaxes, string strPacketno, string strPeopleyourhouseholdunderageof18
                                                     , string strStatus, string addedby, string usertype, string connstr)
         {
-            int documentShareID = 0;
+            int result = 0;
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -2281,7 +2281,7 @@ namespace DBInterface
 
                     try
                     {
-                        documentShareID = cmd.ExecuteNonQuery();
+                        result = cmd.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
@@ -2289,7 +2289,7 @@ namespace DBInterface
                     }
                 }
             }
-            return documentShareID;
+            return result;
         }
 
         /// <summary>
@@ -2391,7 +2391,7 @@ namespace DBInterface
 
         public static int UpdateCommunicationPref(string strCubRefNo, int OptOutEmail, int OptOutHome, int OptOutWork, int OptOutMobile, string connstr)
         {
-            int documentShareID = 0;
+            int result = 0;
             OpenConnection(connstr);
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -2407,7 +2407,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@Work", OptOutWork);
                     try
                     {
-                        documentShareID = cmd.ExecuteNonQuery();
+                        result = cmd.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
@@ -2415,7 +2415,7 @@ namespace DBInterface
                     }
                 }
             }
-            return documentShareID;
+            return result;
         }
 
         /// <summary>
@@ -2494,7 +2494,7 @@ namespace DBInterface
         public static DataSet Get_PlanAndAccountDetails(string DebtorNumber, string ClientCode, int SourceSystem, string connstr)
         {
             OpenConnection(connstr);
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 if (conn.State != System.Data.ConnectionState.Open)
@@ -2513,7 +2513,7 @@ namespace DBInterface
                     {
                         try
                         {
-                            da.Fill(dt);
+                            da.Fill(ds);
                         }
                         catch (Exception ex)
                         {
@@ -2522,7 +2522,7 @@ namespace DBInterface
                     }
                 }
             }
-            return dt;
+            return ds;
         }
 
         /// <summary>
@@ -3274,7 +3274,7 @@ namespace DBInterface
         public static long[] GetAllDebtorNumber(string CustomerID, long logsno, string connstr)
         {
             OpenConnection(connstr);
-            long[] sno = null;
+            long[] debtorNumbers = null;
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 if (conn.State != System.Data.ConnectionState.Open)
@@ -3294,7 +3294,7 @@ namespace DBInterface
                             {
                                 // Field<Int64> requires a bigint column with no NULLs; otherwise
                                 // it throws, and the method returns null.
-                                sno = ds.Tables[0].AsEnumerable().Select(p => p.Field<Int64>("DebtorNumber")).ToArray();
+                                debtorNumbers = ds.Tables[0].AsEnumerable().Select(p => p.Field<Int64>("DebtorNumber")).ToArray();
                             }
                         }
                         catch (Exception ex)
@@ -3306,7 +3306,7 @@ namespace DBInterface
                     }
                 }
             }
-            return sno;
+            return debtorNumbers;
         }
 
         /// <summary>
@@ -3346,7 +3346,7 @@ namespace DBInterface
                                                                 , string strHomePhone, string strMobilePhone, string strWorkPhone, string connstr)
         {
             OpenConnection(connstr);
-            long PlanSno = 0;
+            long result = 0;
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 if (conn.State != ConnectionState.Open)
@@ -3366,7 +3366,7 @@ namespace DBInterface
                     cmd.Parameters.AddWithValue("@Mobile", strMobilePhone);
                     try
                     {
-                        PlanSno = (long)cmd.ExecuteScalar();
+                        result = (long)cmd.ExecuteScalar();
                     }
                     catch (Exception ex)
                     {
@@ -3375,7 +3375,7 @@ namespace DBInterface
                     }
                 }
             }
-            return PlanSno;
+            return result;
         }
 
         /// <summary>
@@ -3736,7 +3736,7 @@ namespace DBInterface
                                                                         , string connstr)
         {
             OpenConnection(connstr);
-            string sSno = "";
+            string result = "";
 
             using (SqlConnection conn = new SqlConnection(connstr))
             {
@@ -3765,7 +3765,7 @@ namespace DBInterface
                         try
                         {
                             da.Fill(ds);
-                            sSno = Convert.ToString(objParam.Value);
+                            result = Convert.ToString(objParam.Value);
                         }
                         catch (Exception ex)
                         {
@@ -3775,7 +3775,7 @@ namespace DBInterface
                     }
                 }
             }
-            return sSno;
+            return result;
         }
 
         /// <summary>
@@ -3785,7 +3785,7 @@ namespace DBInterface
                                                             , string strBody_Format, string strSMS_source, long logsno, string connstr)
         {
             OpenConnection(connstr);
-            string sSno = "";
+            string result = "";
             using (SqlConnection conn = new SqlConnection(connstr))
             {
                 if (conn.State != ConnectionState.Open)
@@ -3817,7 +3817,7 @@ namespace DBInterface
                         try
                         {
                             da.Fill(ds);
-                            sSno = Convert.ToString(objParam.Value);
+                            result = Convert.ToString(objParam.Value);
                         }
                         catch (Exception ex)
                         {
@@ -3827,7 +3827,7 @@ namespace DBInterface
                     }
                 }
             }
-            return sSno;
+            return result;
         }
 
         public static DataTable GetTwilioPaymentHistory(string connstr, string TransactionID)
