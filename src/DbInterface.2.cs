@@ -3627,7 +3627,7 @@ namespace DBInterface
 
         /// <summary>
         /// Returns the email result set first and the mobile result set second. On failure the
-        /// DataSet has no tables, which the acknowledgement callers do not guard against.
+        /// DataSet has no tables.
         /// </summary>
         public static DataSet Get_EmailIDMobileNo(string strDebtorNumber, string strRefGuid, long logsno, string connstr)
         {
