@@ -1,7 +1,3 @@
-using System.Data.SqlClient;
-using System.ComponentModel;
-
-
 namespace DBInterface
 {
     /// <summary>
